@@ -1,0 +1,22 @@
+using System;
+
+
+namespace VelreLia.Desktop.Uploader.Events
+{
+    public delegate void ExceptionThrownEvent(object sender, ExceptionThrownEventArgs e);
+
+    /// <summary>
+    /// Carries an exception raised on a worker thread to subscribers.
+    /// </summary>
+    public class ExceptionThrownEventArgs : EventArgs
+    {
+        private readonly Exception _val;
+
+        public Exception Exception => _val;
+
+        public ExceptionThrownEventArgs(Exception val)
+        {
+            _val = val;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace VelreLia.Shared.Net
+{
+    public interface IFileTransferProgress
+    {
+        /// <summary>
+        /// Total size of the transfer in bytes.
+        /// </summary>
+        long TotalBytes { get; }
+        long BytesTranfered { get; }
+        double PercentComplete { get;}
+    }
+}

@@ -1,0 +1,189 @@
+using AddinExpress.Extensions;
+using AddinExpress.OL;
+using VelreLia.AddIn.Express.Helpers;
+using VelreLia.AddIn.Express.VM;
+using VelreLia.Shared.Net.ModelAPI;
+using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Threading;
+using Microsoft.Office.Interop.Outlook;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Application = Microsoft.Office.Interop.Outlook.Application;
+using Exception = System.Exception;
+using Explorer = Microsoft.Office.Interop.Outlook.Explorer;
+using MessageBox = System.Windows.Forms.MessageBox;
+using Path = System.IO.Path;
+using Task = System.Threading.Tasks.Task;
+
+namespace VelreLia.AddIn.Express.Forms
+{
+	public partial class ExplorerAdxSlotTrackerForm : ADXOlForm
+	{
+		private DateTime? _sentTime;
+		private Dictionary<string, DateTime> _recievedDict;
+		private Dictionary<string, DateTime> _readDict;
+		private string _lastEntrynId = "";
+		private Tuple<string, string> _currentSlot;
+		private Color _enabledColor;
+		private Color _disabledColor;
+		private AddinModule _addin;
+
+		/// <summary>
+		/// The enabled colour is read from the designer's ForeColor before any label is disabled,
+		/// because onLabel_Paint draws with these two colours instead of the system grey.
+		/// </summary>
+		public ExplorerAdxSlotTrackerForm()
+		{
+			InitializeComponent();
+			_enabledColor = sendLabel.ForeColor;
+			_disabledColor = Color.LightGray;
+			_addin = AddinModule as AddinModule;
+		}
+
+		/// <summary>
+		/// Shows the loading overlay and disables every label. Each label is enabled again only
+		/// when the server response or cached data has a value for it.
+		/// </summary>
+		public void UpdateTrackInfo()
+		{
+			// UpdateControl runs the action on the UI thread, so it is safe to call from the
+			// WebClient completion callback.
+			this.UpdateControl(() =>
+			{
+				labelOverlay.Visible = true;
+				labelOverlay.Text = AddinResource.Loading;
+				sendLabel.Enabled = false;
+				receivedLabel.Enabled = false;
+				mailOpenedLabel.Enabled = false;
+				linkOpenedLabel.Enabled = false;
+				filesDownloadedLabel.Enabled = false;
+			});
+			var wc = new WebClient();
+			wc.Encoding = Encoding.UTF8;
+			wc.DownloadStringCompleted += (sender, e) =>
+			{
+				DownloadSlotResponse response;
+				try
+				{
+					response = JsonConvert.DeserializeObject<DownloadSlotResponse>(e.Result);
+				}
+				catch (Exception exception)
+				{
+					_sentTime = null;
+					_recievedDict = null;
+					_readDict = null;
+					return;
+				}
+				this.UpdateControl(() =>
+				{
+					labelOverlay.Visible = false;
+					if (_sentTime != null)
+					{
+						sendLabel.Enabled = true;
+						toolTip.SetToolTip(sendLabel, _sentTime.Value.ToLocalTime().ToString(CultureInfo.InvariantCulture));
+					}
+
+					// Per-recipient times take priority. Without them, the last web access time
+					// stands in for "received".
+					if (_recievedDict != null)
+					{
+						receivedLabel.Enabled = true;
+						// Each recipient becomes one line "key - time". For example, two entries
+						// give two lines, each ending in a newline.
+						string recipents = _recievedDict.Aggregate("", (s, p) => $"{s}{p.Key} - {p.Value}\n");
+						toolTip.SetToolTip(receivedLabel, recipents);
+					}
+					else if (response.LastWebAccess != null)
+					{
+						receivedLabel.Enabled = true;
+						toolTip.SetToolTip(receivedLabel, response.LastWebAccess.Value.ToLocalTime().ToString(CultureInfo.InvariantCulture));
+					}
+
+					if (_readDict != null)
+					{
+						mailOpenedLabel.Enabled = true;
+						string recipents = _readDict.Aggregate("", (s, p) => $"{s}{p.Key} - {p.Value}\n");
+						toolTip.SetToolTip(mailOpenedLabel, recipents);
+					}
+					else if (response.LastWebAccess != null)
+					{
+						mailOpenedLabel.Enabled = true;
+						toolTip.SetToolTip(mailOpenedLabel, response.LastWebAccess.Value.ToLocalTime().ToString(CultureInfo.InvariantCulture));
+					}
+
+					if (response.LastWebAccess != null)
+					{
+						linkOpenedLabel.Enabled = true;
+						toolTip.SetToolTip(linkOpenedLabel, response.LastWebAccess.Value.ToLocalTime().ToString(CultureInfo.InvariantCulture));
+					}
+
+					if (response.CloudFiles.Any(f => f.AccessEventsCount > 0))
+					{
+						filesDownloadedLabel.Enabled = true;
+						// Produces one line per access event for each file with events, as
+						// "FileName - event", so a file with 3 events adds 3 lines.
+						string downloads = response.CloudFiles.Where(f => f.AccessEventsCount > 0).Aggregate("", (s, f) =>
+						{
+							string simpleFandD = f.AccessEvents.Aggregate("", (s1, d) => $"{s1}{f.FileName} - {d.ToString()}\n");
+							return s + simpleFandD;
+						});
+						toolTip.SetToolTip(filesDownloadedLabel, downloads);
+					}
+				});
+			};
+			try
+			{
+				// The relative path is resolved against the base URI. A base ending in "/app/"
+				// keeps "app". Without the trailing slash, the last segment is replaced.
+				wc.DownloadStringAsync(new Uri(new Uri(_currentSlot.Item1), $"api/DownloadSlots/{_currentSlot.Item2}"));
+			}
+			catch
+			{
+				// ignored
+			}
+		}
+
+		#region Events
+
+		/// <summary>
+		/// Binds the pane to the first selected mail before it is shown. If no mail is selected,
+		/// the previous data is left as is.
+		/// </summary>
+		private void ExplorerAdxSlotTrackerForm_ADXBeforeFormShow()
+		{
+			var addin = AddinModule as AddinModule;
+			MailItem mailItem = addin?.FirstSelectedItem(ExplorerObj as Explorer);
+			if (mailItem != null)
+			{
+				Associate(mailItem);
+			}
+		}
+
+		//terrible workaround for: https://connect.microsoft.com/VisualStudio/feedback/details/830081/wrong-label-text-rendering-when-disabled-comments-with-a-fix
+		private void onLabel_Paint(object sender, PaintEventArgs e)
+		{
+			// Draws the text itself so that disabled labels use _disabledColor and enabled ones
+			// use the captured colour, both centred.
+			var lbl = sender as Label;
+			if (sender == null) return;
+			Graphics gr = e.Graphics;
+			TextFormatFlags flags = TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter;
+			if (lbl != null)
+			{
+				TextRenderer.DrawText(gr, lbl.Text, lbl.Font, new Rectangle(0, 0, lbl.Width, lbl.Height),
+					lbl.Enabled ? _enabledColor : _disabledColor, lbl.BackColor, flags);
+			}
+		}
+
+		#endregion
+	}
+}
