@@ -42,7 +42,7 @@ namespace VelreLia.AddIn.Express.VM
 
     public interface IDialogService
     {
-        void ShowMessage(string msg, bool isError, string title);
+        void ShowMessage(string msg, bool isError, string title = null);
         bool AskBooleanQuestion(string msg, string title);
         string ShowOpen(string filter, string initDir = "", string title = "");
         string[] ShowOpenMulti(string filter, string initDir = "", string title = "");

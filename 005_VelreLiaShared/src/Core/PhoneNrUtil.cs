@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using VelreLia.CommonUtils;
 using PhoneNumbers;
 
 namespace VelreLia.Shared.Core
