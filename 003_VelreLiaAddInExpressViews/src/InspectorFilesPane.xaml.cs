@@ -116,11 +116,11 @@ namespace VelreLia.AddIn.Express.Views
                     }
                     else if ((sender as RadioButton).Name == this.SecurityEncryptionRadioButton.Name)
                     {
-                        this.MyVM.SecuritySetting = SecuritySetting.Encryption;
+                        this.MyVM.SecuritySetting = SecuritySetting.EncryptionNoAuth;
                     }
                     else if ((sender as RadioButton).Name == this.SecuritySMSRadioButton.Name)
                     {
-                        this.MyVM.SecuritySetting = SecuritySetting.SMS;
+                        this.MyVM.SecuritySetting = SecuritySetting.EndToEndEncryption;
                     }
                 });
         }
