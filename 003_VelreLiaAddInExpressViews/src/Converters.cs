@@ -140,4 +140,20 @@ namespace VelreLia.AddIn.Express.Views
 			return _retVal;
 		}
 	}
+	/// <summary>
+	/// Shows a bool the other way round, both ways, for options worded as their opposite
+	/// ("Disable VelreLia" for IsEnabled).
+	/// </summary>
+	public class InverseBooleanConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return !(bool)value;
+		}
+
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+		{
+			return !(bool)value;
+		}
+	}
 }

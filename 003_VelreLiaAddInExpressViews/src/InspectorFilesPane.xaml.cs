@@ -50,11 +50,11 @@ namespace VelreLia.AddIn.Express.Views
             }
             catch
             {
-                // The message runs only for an item with a DataContext; the cast to SelectableItem
-                // is unchecked, so an item of another type would throw from inside the catch.
+                // The message runs only for an item with a DataContext; the cast to FileVM is
+                // unchecked, so an item of another type would throw from inside the catch.
                 if ((sender as ListBoxItem)?.DataContext != null)
                 {
-                    System.Windows.MessageBox.Show("Could not open file: " + ((sender as ListBoxItem)?.DataContext as SelectableItem).Name);
+                    System.Windows.MessageBox.Show("Could not open file: " + ((sender as ListBoxItem)?.DataContext as FileVM).FileName);
                 }
             }
         }

@@ -14,12 +14,13 @@ namespace VelreLia.AddIn.Express.Views
         private PasswordSettingsDialogVM MyVM => (PasswordSettingsDialogVM)this.DataContext;
 
         /// <summary>
-        /// The settings argument is not read here; DataContext must be set to a
-        /// PasswordSettingsDialogVM by the XAML or the caller.
+        /// The settings argument is not read here; the caller loads them through the view model's
+        /// LoadCommand.
         /// </summary>
         public PasswordSettingsDialog(VelreLia.AddIn.Express.VM.Model.PasswordSettingsModel settings, bool cancelable)
         {
             InitializeComponent();
+            this.DataContext = ViewModelLocator.PasswordSettings;
             // A non-cancelable dialog can only be left through OK, which demands a send choice.
             this.CancelButton.IsEnabled = cancelable;
         }
