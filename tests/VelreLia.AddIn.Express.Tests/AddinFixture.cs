@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using GalaSoft.MvvmLight.Ioc;
+using Microsoft.Win32;
+using VelreLia.AddIn.Express.VM;
+using VelreLia.AddIn.Express.VM.Model;
+using Xunit;
+
+namespace VelreLia.AddIn.Express.Tests
+{
+    /// <summary>
+    /// Starts the add-in's module once, as the host does, with its settings written to the registry
+    /// first; the values written are removed again after the start. Only the dialog service, whose
+    /// implementation is WPF, is replaced (by one that records what it is asked).
+    /// </summary>
+    public class AddinFixture
+    {
+        public static readonly Dictionary<string, object> Settings = new Dictionary<string, object>
+        {
+            // A port nothing listens on: the start's call to the server fails.
+            ["ApiUrl"] = "http://127.0.0.1:9/api/",
+            ["LimitAccess"] = 1,
+            ["LimitAccessDays"] = 2,
+            ["LimitAccessMaxDownloads"] = 7,
+            ["MailboxMaxSize"] = 4,
+            ["ReAddAttachmentsAfterSent"] = 2,
+            ["PasswordSendMode"] = 1,
+            ["InternalDomains"] = "example.com; example.org",
+        };
+
+        public AddinModule Module { get; }
+
+        public RecordingDialogService Dialogs { get; } = new RecordingDialogService();
+
+        public AddinFixture()
+        {
+            var previous = new Dictionary<string, object>();
+            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\VelreLia"))
+            {
+                foreach (var setting in Settings)
+                {
+                    previous[setting.Key] = key.GetValue(setting.Key);
+                    key.SetValue(setting.Key, setting.Value);
+                }
+                try
+                {
+                    Module = new AddinModule();
+                    Module.ConnectHost(null);
+                }
+                finally
+                {
+                    foreach (var value in previous)
+                    {
+                        if (value.Value == null)
+                            key.DeleteValue(value.Key, false);
+                        else
+                            key.SetValue(value.Key, value.Value);
+                    }
+                }
+            }
+            SimpleIoc.Default.Unregister<IDialogService>();
+            SimpleIoc.Default.Register<IDialogService>(() => Dialogs);
+        }
+    }
+
+    [CollectionDefinition("Addin")]
+    public class AddinCollection : ICollectionFixture<AddinFixture>
+    {
+    }
+
+    /// <summary>
+    /// Records the messages and questions; the files it offers and its answers are set by the test.
+    /// </summary>
+    public class RecordingDialogService : IDialogService
+    {
+        public List<string> Messages { get; } = new List<string>();
+        public List<string> Questions { get; } = new List<string>();
+        public string[] FilesToOpen { get; set; }
+        public bool Answer { get; set; }
+
+        public void ShowMessage(string msg, bool isError, string title = null) => Messages.Add(msg);
+        public bool AskBooleanQuestion(string msg, string title) { Questions.Add(msg); return Answer; }
+        public string[] ShowOpenMulti(string filter, string initDir = "", string title = "") => FilesToOpen;
+        public string ShowOpen(string filter, string initDir = "", string title = "") => throw new NotSupportedException();
+        public string ShowSave(string filter, string initDir = "", string title = "", string fileName = "") => throw new NotSupportedException();
+        public PasswordSettingsModel ShowPasswordSettingsDialog(PasswordSettingsModel settings, bool cancelable) => throw new NotSupportedException();
+        public bool ShowRecipientConfirmationDialog(RecipientConfirmationArgs args) => throw new NotSupportedException();
+    }
+}

@@ -1,0 +1,44 @@
+using VelreLia.AddIn.Express.Services;
+using VelreLia.AddIn.Express.VM;
+using Xunit;
+
+namespace VelreLia.AddIn.Express.Tests
+{
+    [Collection("Addin")]
+    public class AddinModuleTests
+    {
+        private readonly AddinFixture _fixture;
+
+        public AddinModuleTests(AddinFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public void StartReadsTheSettingsAndRegistersTheServices()
+        {
+            Assert.Same(_fixture.Module, AddinModule.CurrentInstance);
+            Assert.Same(_fixture.Module, ViewModelLocator.AddinModuleService);
+            Assert.Equal(2, _fixture.Module.LimitAccessDays);
+            Assert.Equal((byte)7, _fixture.Module.LimitAccessMaxDownloads);
+            Assert.Equal(new[] { "example.com", "example.org" }, _fixture.Module.InternalDomains);
+            Assert.IsType<ResourceService>(ViewModelLocator.ResourceService);
+            Assert.IsType<LanguageService>(ViewModelLocator.LanguageService);
+            Assert.IsType<OutlookService>(ViewModelLocator.OutlookService);
+            // Nothing listens at the configured server address.
+            Assert.True(_fixture.Module.FailedToConnect);
+            Assert.NotNull(_fixture.Module.OutlookItemEvents);
+        }
+
+        [Fact]
+        public void AnAttachmentTheBodyShowsInlineIsNotCatchable()
+        {
+            const string html = "<p>Hi</p><img src=\"cid:image001.png@01D5A1B2.C3D4E5F0\">";
+            IOutlookService outlook = ViewModelLocator.OutlookService;
+
+            Assert.True(outlook.IsNotCatchableAttachment("image001.png", 2048, html));
+            Assert.False(outlook.IsNotCatchableAttachment("report.pdf", 2048, html));
+            Assert.False(outlook.IsNotCatchableAttachment("image001.png", 2048, null));
+        }
+    }
+}
