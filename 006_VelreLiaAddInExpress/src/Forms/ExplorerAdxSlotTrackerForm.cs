@@ -9,11 +9,13 @@ using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -150,6 +152,68 @@ namespace VelreLia.AddIn.Express.Forms
 			{
 				// ignored
 			}
+		}
+
+		/// <summary>
+		/// Binds the pane to a sent mail: its download slot on the server, when it was sent and, per
+		/// recipient, when delivery and reading were reported; then reloads the track info. The mail
+		/// shown last and a mail without a download slot leave the pane as it is.
+		/// </summary>
+		private void Associate(MailItem mailItem)
+		{
+			UserProperties uprops = null;
+			UserProperty uprop = null;
+			Recipients recipients = null;
+			try
+			{
+				if (mailItem.EntryID == _lastEntrynId)
+					return;
+				uprops = mailItem.UserProperties;
+				uprop = uprops["DownloadSlotId"];
+				if (uprop?.Value == null || _addin == null)
+					return;
+				_lastEntrynId = mailItem.EntryID;
+				// The slot's page is "api/DownloadSlots/{id}" under the server's base address, the
+				// parent of the API address.
+				_currentSlot = Tuple.Create(new Uri(new Uri(_addin.ApiUrl), "..").ToString(), uprop.Value.ToString());
+				// Outlook gives local times; they are kept in UTC and shown in local time.
+				_sentTime = mailItem.SentOn.ToUniversalTime();
+				var received = new Dictionary<string, DateTime>();
+				var read = new Dictionary<string, DateTime>();
+				recipients = mailItem.Recipients;
+				foreach (Recipient recipient in recipients)
+				{
+					try
+					{
+						if (recipient.TrackingStatus == OlTrackingStatus.olTrackingDelivered)
+							received[recipient.Name] = recipient.TrackingStatusTime;
+						else if (recipient.TrackingStatus == OlTrackingStatus.olTrackingRead)
+							read[recipient.Name] = recipient.TrackingStatusTime;
+					}
+					finally
+					{
+						Marshal.ReleaseComObject(recipient);
+					}
+				}
+				// Without any report, UpdateTrackInfo falls back to the server's last web access.
+				_recievedDict = received.Count > 0 ? received : null;
+				_readDict = read.Count > 0 ? read : null;
+			}
+			catch (Exception ex)
+			{
+				_addin?.EventLog?.WriteEntry("Could not read the sent mail's tracking: \n " + ex.Message, EventLogEntryType.Error);
+				return;
+			}
+			finally
+			{
+				if (recipients != null)
+					Marshal.ReleaseComObject(recipients);
+				if (uprop != null)
+					Marshal.ReleaseComObject(uprop);
+				if (uprops != null)
+					Marshal.ReleaseComObject(uprops);
+			}
+			UpdateTrackInfo();
 		}
 
 		#region Events

@@ -82,7 +82,7 @@ namespace VelreLia.AddIn.Express.Forms
 			var mailItem = CurrentMailItem();
 			(EH.Child as InspectorFilesPane).RunInAdxContext = action =>
 			{
-				AddinModule.CurrentInstance.OutlookItemEvents.RunInAdxContext(mailItem, action);
+				(AddinModule as AddinModule).OutlookItemEvents.RunInAdxContext(mailItem, action);
 			};
 		}
 

@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using Microsoft.Office.Interop.Outlook;
+using VelreLia.Crypto;
 
 namespace VelreLia.AddIn.Express.Helpers
 {
@@ -46,6 +47,14 @@ namespace VelreLia.AddIn.Express.Helpers
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Turns a hex string, such as an Outlook EntryID, into its bytes.
+        /// </summary>
+        public static byte[] ToByteArray(this string hex)
+        {
+            return CryptoUtil.HexStringToByteArray(hex);
         }
 
         /// <summary>
