@@ -19,8 +19,9 @@ namespace VelreLia.AddIn.Express.Tests
         {
             Assert.Same(_fixture.Module, AddinModule.CurrentInstance);
             Assert.Same(_fixture.Module, ViewModelLocator.AddinModuleService);
-            Assert.Equal(2, _fixture.Module.LimitAccessDays);
-            Assert.Equal((byte)7, _fixture.Module.LimitAccessMaxDownloads);
+            Assert.Equal("http://127.0.0.1:9/api/", _fixture.Module.ApiUrl);
+            Assert.Equal(2, _fixture.Module.ReAddAttachmentsAfterSent);
+            Assert.True(_fixture.Module.LimitAccess);
             Assert.Equal(new[] { "example.com", "example.org" }, _fixture.Module.InternalDomains);
             Assert.IsType<ResourceService>(ViewModelLocator.ResourceService);
             Assert.IsType<LanguageService>(ViewModelLocator.LanguageService);
