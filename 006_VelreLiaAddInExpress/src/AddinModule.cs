@@ -399,15 +399,31 @@ namespace VelreLia.AddIn.Express
         }
 
         /// <summary>
-        /// The window's pane converts the mail's attachments when it is shown.
+        /// A hidden pane converts the mail's attachments when it is shown; a shown one at once.
         /// </summary>
         private void btnConvert_OnClick(object sender, object context, bool pressed)
         {
             var form = filesFormItem.GetForm(context) as InspectorAdxFilesFormWPF;
             if (form == null)
                 return;
-            _initAction = InitialVelreLiaAction.Convert;
-            form.Show();
+            if (!form.PanelVisible)
+            {
+                _initAction = InitialVelreLiaAction.Convert;
+                form.Show();
+                return;
+            }
+
+            object currentItem = null;
+            try
+            {
+                currentItem = (context as Inspector)?.CurrentItem;
+                ConvertAttachments(currentItem as MailItem, form, false, false);
+            }
+            finally
+            {
+                if (currentItem != null)
+                    Marshal.ReleaseComObject(currentItem);
+            }
         }
 
         private void btnRequestUpload_OnClick(object sender, object context, bool pressed)
