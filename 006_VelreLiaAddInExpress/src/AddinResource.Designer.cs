@@ -82,5 +82,158 @@ namespace VelreLia.AddIn.Express {
                 return ResourceManager.GetString("ShowFolderBtnText", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Caution: the password is sent by e-mail. Check that the recipients are right.
+        /// </summary>
+        internal static string CautionRightRecipients {
+            get {
+                return ResourceManager.GetString("CautionRightRecipients", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copied to the clipboard.
+        /// </summary>
+        internal static string CopiedToClipboard {
+            get {
+                return ResourceManager.GetString("CopiedToClipboard", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Copy to the clipboard.
+        /// </summary>
+        internal static string CopyToClipboard {
+            get {
+                return ResourceManager.GetString("CopyToClipboard", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to E-mail.
+        /// </summary>
+        internal static string Email {
+            get {
+                return ResourceManager.GetString("Email", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Good.
+        /// </summary>
+        internal static string Good {
+            get {
+                return ResourceManager.GetString("Good", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Password.
+        /// </summary>
+        internal static string Password {
+            get {
+                return ResourceManager.GetString("Password", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The passwords do not match.
+        /// </summary>
+        internal static string PasswordsDoNotMatch {
+            get {
+                return ResourceManager.GetString("PasswordsDoNotMatch", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The password must have at least {0} characters.
+        /// </summary>
+        internal static string PWHasToBeMinNChars {
+            get {
+                return ResourceManager.GetString("PWHasToBeMinNChars", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The files together are {0}, more than your mailbox allows; they can't be added. {1}.
+        /// </summary>
+        internal static string ReAddBlockedText {
+            get {
+                return ResourceManager.GetString("ReAddBlockedText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The files together are {0}, more than your mailbox allows. Add them anyway?.
+        /// </summary>
+        internal static string ReAddOverSizeText {
+            get {
+                return ResourceManager.GetString("ReAddOverSizeText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Files too large.
+        /// </summary>
+        internal static string ReAddOverSizeTitle {
+            get {
+                return ResourceManager.GetString("ReAddOverSizeTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Choose how the password is shared with the recipients.
+        /// </summary>
+        internal static string SHarePW {
+            get {
+                return ResourceManager.GetString("SHarePW", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Strong.
+        /// </summary>
+        internal static string Strong {
+            get {
+                return ResourceManager.GetString("Strong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Tip: share the password with the recipients another way, for instance by phone.
+        /// </summary>
+        internal static string Tip {
+            get {
+                return ResourceManager.GetString("Tip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Very strong.
+        /// </summary>
+        internal static string VeryStrong {
+            get {
+                return ResourceManager.GetString("VeryStrong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Very weak.
+        /// </summary>
+        internal static string VeryWeak {
+            get {
+                return ResourceManager.GetString("VeryWeak", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Weak.
+        /// </summary>
+        internal static string Weak {
+            get {
+                return ResourceManager.GetString("Weak", resourceCulture);
+            }
+        }
     }
 }
