@@ -9,10 +9,7 @@ using System.Threading.Tasks;
 using VelreLia.Desktop.Uploader.Events;
 using VelreLia.Desktop.Uploader.Helpers;
 using VelreLia.Desktop.Uploader.Managers;
-using VelreLia.Shared.Code.Impl;
 using VelreLia.Shared.Core;
-using VelreLia.Shared.Core.Exceptions;
-using VelreLia.Shared.Core.Helpers;
 using VelreLia.Shared.Net;
 using VelreLia.Shared.Net.ModelAPI;
 

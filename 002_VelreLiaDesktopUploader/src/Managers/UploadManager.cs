@@ -123,7 +123,8 @@ namespace VelreLia.Desktop.Uploader.Managers
 
         /// <summary>
         /// Listens for one client at a time; the line "0x01" triggers an inbox rescan, and after a
-        /// disconnect it waits for the next client.
+        /// disconnect (or the end of the client's stream, which is all that Mono reports) it waits for
+        /// the next client.
         /// </summary>
         private void StartPipeServer()
         {
@@ -136,7 +137,7 @@ namespace VelreLia.Desktop.Uploader.Managers
                 StreamReader sr = new StreamReader(server);
                 while (true)
                 {
-                    if (server.IsConnected)
+                    if (server.IsConnected && !sr.EndOfStream)
                     {
                         var line = sr.ReadLine();
                         if (line != null && line == "0x01")
@@ -273,16 +274,19 @@ namespace VelreLia.Desktop.Uploader.Managers
                                           uploadFilePart.UploadFile.FileCtrInitValue, uploadFilePart.OriginalSize, uploadFilePart.IsLastPart);
 
                 // Up to three attempts; an Unauthorized result refreshes the token before the next
-                // attempt.
+                // attempt, and a part that failed all three is requeued below.
+                var uploadReponse = UploadResponse.Error;
                 for (int a = 0; a < 3; a++)
                 {
-                    var uploadReponse = UploadBlock(uploadFilePart, bufferFile);
+                    uploadReponse = UploadBlock(uploadFilePart, bufferFile);
                     if (uploadReponse == UploadResponse.Success || uploadReponse == UploadResponse.Cancelled)
                         break;
                     if (uploadReponse == UploadResponse.Unauthorized)
                         lock (LockObj)
                             UpdateBearerToken();
                 }
+                if (uploadReponse != UploadResponse.Success && uploadReponse != UploadResponse.Cancelled)
+                    throw new WebException($"Part {uploadFilePart.Id} of {uploadFilePart.UploadFile.Id} failed: {uploadReponse}");
                 uploadFilePart.IsUploaded = true;
                 // Interlocked because parts of one file finish on different threads; the count
                 // drives the commit check.
