@@ -26,6 +26,9 @@ namespace VelreLia.StandIn.Server
         public string ApiSecret;
         public string DataFolder;
         public int TokenLifetime = 3600;
+        public List<string> Languages = new List<string>();
+        public string UserLanguage;
+        public TimeSpan LinkExpiration = TimeSpan.FromDays(3);
     }
 
     /// <summary>
@@ -92,6 +95,7 @@ namespace VelreLia.StandIn.Server
 
             Map("POST", "Token", IssueToken, anonymous: true);
             MapUploadCalls();
+            MapAddinCalls(options);
 
             listener.Prefixes.Add(Url);
             listener.Start();

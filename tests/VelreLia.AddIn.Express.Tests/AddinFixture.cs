@@ -4,21 +4,31 @@ using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Win32;
 using VelreLia.AddIn.Express.VM;
 using VelreLia.AddIn.Express.VM.Model;
+using VelreLia.StandIn.Server;
 using Xunit;
 
 namespace VelreLia.AddIn.Express.Tests
 {
     /// <summary>
-    /// Starts the add-in's module once, as the host does, with its settings written to the registry
-    /// first; the values written are removed again after the start. Only the dialog service, whose
-    /// implementation is WPF, is replaced (by one that records what it is asked).
+    /// Starts the server stand-in and the add-in's module once, as the host does, with its settings
+    /// written to the registry first; the values written are removed again after the start. Only the
+    /// dialog service, whose implementation is WPF, is replaced (by one that records what it is asked).
     /// </summary>
-    public class AddinFixture
+    public class AddinFixture : IDisposable
     {
-        public static readonly Dictionary<string, object> Settings = new Dictionary<string, object>
+        public StandInServer Server { get; } = StandInServer.Start(new ServerOptions
         {
-            // A port nothing listens on: the start's call to the server fails.
-            ["ApiUrl"] = "http://127.0.0.1:9/api/",
+            Url = null,
+            ApiKey = "addin-key",
+            ApiSecret = "addin-secret",
+            Languages = new List<string> { "nl-NL", "en-GB" },
+            UserLanguage = "en-GB",
+        });
+
+        private readonly Dictionary<string, object> Settings = new Dictionary<string, object>
+        {
+            ["ApiKey"] = "addin-key",
+            ["ApiSecret"] = "addin-secret",
             ["LimitAccess"] = 1,
             ["LimitAccessDays"] = 2,
             ["LimitAccessMaxDownloads"] = 7,
@@ -34,6 +44,7 @@ namespace VelreLia.AddIn.Express.Tests
 
         public AddinFixture()
         {
+            Settings["ApiUrl"] = Server.ApiUrl;
             var previous = new Dictionary<string, object>();
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\VelreLia"))
             {
@@ -61,6 +72,8 @@ namespace VelreLia.AddIn.Express.Tests
             SimpleIoc.Default.Unregister<IDialogService>();
             SimpleIoc.Default.Register<IDialogService>(() => Dialogs);
         }
+
+        public void Dispose() => Server.Dispose();
     }
 
     [CollectionDefinition("Addin")]

@@ -19,15 +19,14 @@ namespace VelreLia.AddIn.Express.Tests
         {
             Assert.Same(_fixture.Module, AddinModule.CurrentInstance);
             Assert.Same(_fixture.Module, ViewModelLocator.AddinModuleService);
-            Assert.Equal("http://127.0.0.1:9/api/", _fixture.Module.ApiUrl);
+            Assert.Equal(_fixture.Server.ApiUrl, _fixture.Module.ApiUrl);
             Assert.Equal(2, _fixture.Module.ReAddAttachmentsAfterSent);
             Assert.True(_fixture.Module.LimitAccess);
             Assert.Equal(new[] { "example.com", "example.org" }, _fixture.Module.InternalDomains);
             Assert.IsType<ResourceService>(ViewModelLocator.ResourceService);
             Assert.IsType<LanguageService>(ViewModelLocator.LanguageService);
             Assert.IsType<OutlookService>(ViewModelLocator.OutlookService);
-            // Nothing listens at the configured server address.
-            Assert.True(_fixture.Module.FailedToConnect);
+            Assert.False(_fixture.Module.FailedToConnect);
             Assert.NotNull(_fixture.Module.OutlookItemEvents);
         }
 

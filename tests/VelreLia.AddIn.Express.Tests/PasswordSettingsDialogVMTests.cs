@@ -1,3 +1,4 @@
+using System.Linq;
 using VelreLia.AddIn.Express.VM;
 using VelreLia.AddIn.Express.VM.Model;
 using Xunit;
@@ -55,6 +56,17 @@ namespace VelreLia.AddIn.Express.Tests
             Assert.True(vm.DoNotSendPassword);
             Assert.False(vm.EnablePasswordSendMode);
             _fixture.Module.PasswordSendMode = 1;
+        }
+
+        [Fact]
+        public void TheLanguagesAndTheCustomersLanguageComeFromTheServer()
+        {
+            _fixture.Module.SelectedUserLanguage = string.Empty;
+            var vm = ViewModelLocator.PasswordSettings;
+            vm.LoadCommand.Execute(null);
+
+            Assert.Equal(new[] { "nl-NL", "en-GB" }, vm.Languages.Select(l => l.Code));
+            Assert.Equal("en-GB", vm.SelectedLanguage.Code);
         }
 
         [Fact]
