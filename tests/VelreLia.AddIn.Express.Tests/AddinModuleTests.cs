@@ -1,5 +1,6 @@
 using VelreLia.AddIn.Express.Services;
 using VelreLia.AddIn.Express.VM;
+using VelreLia.Shared.Net;
 using Xunit;
 
 namespace VelreLia.AddIn.Express.Tests
@@ -39,6 +40,25 @@ namespace VelreLia.AddIn.Express.Tests
             Assert.True(outlook.IsNotCatchableAttachment("image001.png", 2048, html));
             Assert.False(outlook.IsNotCatchableAttachment("report.pdf", 2048, html));
             Assert.False(outlook.IsNotCatchableAttachment("image001.png", 2048, null));
+        }
+    
+        [Fact]
+        public void AMailThatCanNotBeOpenedLeavesNoPendingAction()
+        {
+            // Without Outlook no mail can be made.
+            Assert.Null(_fixture.Module.CreateMailWithFile("/tmp/offer.pdf"));
+
+            Assert.Equal(InitialVelreLiaAction.None, _fixture.Module.ConsumeInitAction());
+            Assert.Empty(_fixture.Module.ConsumeInitFiles());
+        }
+
+        [Fact]
+        public void WithoutTheServerNoLanguageIsOffered()
+        {
+            var languages = new LanguageService(new WebApiClient("http://127.0.0.1:9/api/", "key", "secret"));
+
+            Assert.Empty(languages.SupportedLanguages);
+            Assert.Null(languages.CustomerLanguage);
         }
     }
 }
