@@ -1,6 +1,6 @@
 // Stand-in for Add-in Express (AddinExpress.MSO / AddinExpress.OL), which is not served here: the module's base
 // class, the ribbon button and the registration of the add-in's Outlook forms. It is the host's side of the add-in.
-// It makes nothing run by itself: it keeps what the module registers, and its host-side calls (ConnectHost, Click,
+// It makes nothing run by itself: it keeps what the module registers, and its host-side calls (ConnectHost,
 // CreateForm) are what Outlook, through Add-in Express, would call, so that the project's own code runs.
 using System;
 using System.Collections.Generic;
@@ -66,13 +66,6 @@ namespace AddinExpress.MSO
 
         public event ADXRibbonButtonClick_EventHandler OnClick;
 
-        /// <summary>Host side: the user clicked the button in the window <paramref name="context"/>.</summary>
-        public void Click(object context)
-        {
-            if (ToggleButton)
-                Pressed = !Pressed;
-            OnClick?.Invoke(this, context, Pressed);
-        }
     }
 }
 

@@ -1,7 +1,5 @@
 // Stand-in for Add-in Express's Outlook form (AddinExpress.OL.ADXOlForm), which is not served here. Under Add-in
-// Express the form is shown in a region of an Outlook window; here it is a plain WinForms Form. ShowInWindow and
-// ChangeDpi are the host's side: what Outlook, through Add-in Express, does when the window shows the form or
-// moves to a screen with another DPI.
+// Express the form is shown in a region of an Outlook window; here it is a plain WinForms Form.
 using System;
 using System.Windows.Forms;
 using AddinExpress.MSO;
@@ -28,7 +26,7 @@ namespace AddinExpress.OL
         public ADXAddinModule AddinModule => ADXAddinModule.CurrentInstance;
 
         /// <summary>The DPI of the screen the form is on.</summary>
-        public int DPI { get; private set; } = 96;
+        public int DPI { get; } = 96;
 
         /// <summary>The Outlook Explorer the form is shown in, or null.</summary>
         public object ExplorerObj { get; internal set; }
@@ -44,21 +42,6 @@ namespace AddinExpress.OL
         public new virtual void Hide()
         {
             base.Hide();
-        }
-
-        /// <summary>Host side: the window shows the form.</summary>
-        public void ShowInWindow()
-        {
-            ADXBeforeFormShow?.Invoke();
-            ADXAfterFormShow?.Invoke();
-        }
-
-        /// <summary>Host side: the form moved to a screen with <paramref name="dpi"/>.</summary>
-        public void ChangeDpi(int dpi)
-        {
-            double factor = (double)dpi / DPI;
-            DPI = dpi;
-            ADXDPIChanged?.Invoke(this, new ADXDPIChangedEventArgs(factor));
         }
     }
 

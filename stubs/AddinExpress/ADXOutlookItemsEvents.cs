@@ -1,5 +1,5 @@
 // Stand-in for Add-in Express's folder items events (AddinExpress.MSO.ADXOutlookItemsEvents), which is not served
-// here. The module connects it to an Outlook folder; AddItem is the host's side: an item arrived in that folder.
+// here. The module connects it to an Outlook folder; the host calls ItemAdd when an item arrives in that folder.
 namespace AddinExpress.MSO
 {
     public class ADXOutlookItemsEvents
@@ -21,13 +21,6 @@ namespace AddinExpress.MSO
         /// <summary>An item was added to the connected folder.</summary>
         public virtual void ItemAdd(object item, object sourceFolder)
         {
-        }
-
-        /// <summary>Host side: <paramref name="item"/> arrived in the connected folder.</summary>
-        public void AddItem(object item)
-        {
-            if (IsConnected)
-                ItemAdd(item, FolderObj);
         }
     }
 }
