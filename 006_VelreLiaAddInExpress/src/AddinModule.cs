@@ -79,6 +79,7 @@ namespace VelreLia.AddIn.Express
         {
             InitializeComponent();
             AddinStartupComplete += AddinModule_AddinStartupComplete;
+            ItemSend += AddinModule_ItemSend;
         }
 
         #region Component Designer generated code
@@ -137,7 +138,7 @@ namespace VelreLia.AddIn.Express
         /// <summary>
         /// The download slot id of the last send; ItemAdd writes it on the sent item.
         /// </summary>
-        public int LastDownloadId { get; set; }
+        public Guid LastDownloadId { get; set; }
 
         /// <summary>
         /// The start: reads the settings, connects to the server, registers the services the view

@@ -40,6 +40,33 @@ namespace AddinExpress.MSO
             HostApplication = hostApplication;
             AddinStartupComplete?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>Raised when Outlook sends an item; a handler may cancel the send.</summary>
+        public event ADXOlItemSend_EventHandler ItemSend;
+
+        /// <summary>Host side: Outlook sends the item; false when a handler cancelled the send.</summary>
+        public bool SendItem(object item)
+        {
+            var e = new ADXOlItemSendEventArgs(item);
+            ItemSend?.Invoke(this, e);
+            return !e.Cancel;
+        }
+    }
+
+    /// <summary>Handler of Outlook's send of an item.</summary>
+    public delegate void ADXOlItemSend_EventHandler(object sender, ADXOlItemSendEventArgs e);
+
+    /// <summary>The item Outlook sends (a MailItem for a mail), and whether the send is cancelled.</summary>
+    public class ADXOlItemSendEventArgs : EventArgs
+    {
+        public ADXOlItemSendEventArgs(object item)
+        {
+            Item = item;
+        }
+
+        public object Item { get; }
+
+        public bool Cancel { get; set; }
     }
 
     /// <summary>Where a ribbon control is shown.</summary>

@@ -9,7 +9,10 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _MailItem
     {
         Attachments Attachments { get; }
+        string Body { get; set; }
+        bool DeleteAfterSubmit { get; set; }
         string EntryID { get; }
+        Inspector GetInspector { get; }
         string HTMLBody { get; set; }
         object MAPIOBJECT { get; }
         bool OriginatorDeliveryReportRequested { get; set; }
@@ -21,12 +24,15 @@ namespace Microsoft.Office.Interop.Outlook
         AddressEntry Sender { get; set; }
         DateTime SentOn { get; }
         NameSpace Session { get; }
+        string Subject { get; set; }
         bool UnRead { get; set; }
         UserProperties UserProperties { get; }
 
+        object Copy();
         void Display();
         object Move(MAPIFolder DestFldr);
         void Save();
+        void Send();
     }
 
     public interface MailItem : _MailItem
