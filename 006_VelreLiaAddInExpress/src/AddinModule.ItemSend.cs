@@ -1,5 +1,6 @@
 using AddinExpress.MSO;
 using Microsoft.Office.Interop.Outlook;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -149,7 +150,7 @@ namespace VelreLia.AddIn.Express
                 foreach (var attachment in hashList.Values.OfType<Attachment>())
                     attachment.Delete();
                 mailItem.SetSlotId(slot.Id);
-                AttachmentsHelper.SetFileList(mailItem, sentFiles);
+                KeepSentFiles(mailItem, sentFiles);
                 LastDownloadId = slot.Id;
                 if (form.MyVM.TrackThisMessage)
                     mailItem.EnableTracking();
@@ -165,6 +166,28 @@ namespace VelreLia.AddIn.Express
                     Marshal.ReleaseComObject(attachment);
                 if (attachments != null)
                     Marshal.ReleaseComObject(attachments);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the list of sent files on the mail, where AttachmentsHelper.GetFileList reads it.
+        /// </summary>
+        private static void KeepSentFiles(MailItem mailItem, List<AttachmentsSendOpRequestFile> sentFiles)
+        {
+            UserProperties uprops = null;
+            UserProperty uprop = null;
+            try
+            {
+                uprops = mailItem.UserProperties;
+                uprop = uprops[AttachmentsHelper.SentFilesProperty] ?? uprops.Add(AttachmentsHelper.SentFilesProperty, OlUserPropertyType.olText);
+                uprop.Value = JsonConvert.SerializeObject(sentFiles);
+            }
+            finally
+            {
+                if (uprop != null)
+                    Marshal.ReleaseComObject(uprop);
+                if (uprops != null)
+                    Marshal.ReleaseComObject(uprops);
             }
         }
 

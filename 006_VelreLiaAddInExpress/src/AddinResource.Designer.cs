@@ -48,6 +48,15 @@ namespace VelreLia.AddIn.Express {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The files of this message can be downloaded here: &lt;a href=&quot;{0}&quot;&gt;{0}&lt;/a&gt;.
+        /// </summary>
+        internal static string DownloadLinkText {
+            get {
+                return ResourceManager.GetString("DownloadLinkText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to A skipped recipient is dropped: the files are not sent to this address.
         /// </summary>
         internal static string DroppedRecipientsToolTipInfo {
@@ -75,11 +84,30 @@ namespace VelreLia.AddIn.Express {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The VelreLia server refused these, so they are left out of this message:
+        ///{0}.
+        /// </summary>
+        internal static string RejectedItems {
+            get {
+                return ResourceManager.GetString("RejectedItems", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Show folder
         /// </summary>
         internal static string ShowFolderBtnText {
             get {
                 return ResourceManager.GetString("ShowFolderBtnText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please upload your files here: &lt;a href=&quot;{0}&quot;&gt;{0}&lt;/a&gt;.
+        /// </summary>
+        internal static string UploadLinkText {
+            get {
+                return ResourceManager.GetString("UploadLinkText", resourceCulture);
             }
         }
     }
