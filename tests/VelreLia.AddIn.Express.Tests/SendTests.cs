@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Mail;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using Microsoft.Office.Interop.Outlook;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using VelreLia.AddIn.Express.Helpers;
+using VelreLia.AddIn.Express.VM;
+using VelreLia.AddIn.Express.VM.Model;
+using VelreLia.Crypto;
+using VelreLia.Desktop.Uploader.Managers;
+using VelreLia.Shared.Core;
+using VelreLia.Shared.Net;
+using VelreLia.StandIn.Server;
+using Xunit;
+
+namespace VelreLia.AddIn.Express.Tests
+{
+    /// <summary>
+    /// What the send computes, against the server stand-in started in-process and the upload manager
+    /// as the tray program runs it, listening on its pipe and reading the cache folder the add-in writes.
+    /// </summary>
+    [Collection("Addin")]
+    public sealed class SendTests : IDisposable
+    {
+        private const string Key = "send-key", Secret = "send-secret";
+        private readonly StandInServer _server = StandInServer.Start(new ServerOptions { Url = null, ApiKey = Key, ApiSecret = Secret });
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "VelreLiaSendTest-" + Guid.NewGuid().ToString("N"));
+        private readonly SendHelper _helper;
+        private readonly List<RecipientsModel> _recipients = new List<RecipientsModel> { new RecipientsModel("anne@example.net"), new RecipientsModel("bob@example.org") };
+
+        public SendTests()
+        {
+            Directory.CreateDirectory(_folder);
+            _helper = new SendHelper(new WebApiClient(_server.ApiUrl, Key, Secret), _folder);
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+        }
+
+        private string Source(string name, int size)
+        {
+            var path = Path.Combine(_folder, name);
+            var bytes = new byte[size];
+            new Random(size).NextBytes(bytes);
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        private static Dictionary<Guid, FileModel> Files(params string[] paths)
+        {
+            return paths.ToDictionary(p => Guid.NewGuid(), p => new FileModel { FileLocation = p, FileName = Path.GetFileName(p) });
+        }
+
+        /// <summary>
+        /// The upload manager as UploaderForm makes it, with the settings it reads from the registry
+        /// pointing at the stand-in and this test's cache folder (the previous values are put back).
+        /// </summary>
+        private UploadManager StartUploadManager()
+        {
+            // Under Mono the pool maximum that UploadManager sets would starve its synchronous WebClient
+            // calls; a higher minimum makes Mono keep the pool larger.
+            ThreadPool.SetMinThreads(16, 16);
+            var settings = new Dictionary<string, object> { ["ApiUrl"] = _server.ApiUrl, ["ApiKey"] = Key, ["ApiSecret"] = Secret, ["UploadManagerCacheLocation"] = _folder };
+            using (var key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(@"Software\VelreLia"))
+            {
+                var previous = settings.ToDictionary(s => s.Key, s => key.GetValue(s.Key));
+                foreach (var setting in settings)
+                    key.SetValue(setting.Key, setting.Value);
+                try
+                {
+                    return new UploadManager();
+                }
+                finally
+                {
+                    foreach (var value in previous)
+                    {
+                        if (value.Value == null)
+                            key.DeleteValue(value.Key, false);
+                        else
+                            key.SetValue(value.Key, value.Value);
+                    }
+                }
+            }
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed.TotalSeconds > 60)
+                    throw new TimeoutException("condition not met in time");
+                Thread.Sleep(100);
+            }
+        }
+
+        [Fact]
+        public void SentFilesGoToTheInboxAndTheUploadManagerStoresThemTheEncryptedOneUnderTheKeyOfPasswordAndSalt()
+        {
+            // Encrypted under a password, while the upload manager doesn't run: its job waits in the Inbox.
+            var secret = Source("secret.bin", 1048576 + 1000);
+            var files = Files(secret);
+            var password = new PasswordSettingsModel { Password = "Tr0ub4dor&3", SendInSeperateEmail = true, PwEmailLangCode = "en-US" };
+            var request = SendHelper.CreateRequest(files, _recipients, "Secret", "DOMAIN\\user", SecuritySetting.EncryptionNoAuth, password, null, 3);
+            Assert.Equal(SendHelper.EncScheme, request.EncScheme);
+            Assert.Null(request.Password);
+            Assert.Equal(1048576 + 1000 + 16, request.Files[0].FileSize);
+            Assert.Equal(2, request.Files[0].NumberOfParts);
+            Assert.Equal("secret.bin", request.Files[0].HumanFileName);
+
+            var key = SendHelper.DeriveKey(password.Password, request.Salt);
+            var encrypted = _helper.QueueUploads(request, _helper.AttachmentsSendOp(request), files, key).Single();
+            var job = JsonConvert.DeserializeObject<FileItemToUpload>(File.ReadAllText(Path.Combine(_folder, "Inbox", $"{encrypted.Id}.json")));
+            Assert.Equal(key, job.Key);
+            Assert.Equal(secret, job.FileLocation);
+
+            // Plain, with the upload manager running: the signal on its pipe makes it read the Inbox.
+            var uploadManager = StartUploadManager();
+            var plain = Source("plain.txt", 1000);
+            files = Files(plain);
+            request = SendHelper.CreateRequest(files, _recipients, "Plain", "DOMAIN\\user", SecuritySetting.Disabled, null, null, null);
+            Assert.Null(request.Salt);
+            var sent = _helper.QueueUploads(request, _helper.AttachmentsSendOp(request), files, null).Single();
+
+            WaitFor(() => _server.State.ReadFile(sent.Id) != null && _server.State.ReadFile(encrypted.Id) != null);
+            Assert.Equal(File.ReadAllBytes(plain), _server.State.ReadFile(sent.Id));
+            var stored = _server.State.ReadFile(encrypted.Id);
+            var salt = _server.State.Slots.Values.Single(s => s.Request.Subject == "Secret").Request.Salt;
+            var derivedKey = new Rfc2898DeriveBytes(password.Password, Encoding.ASCII.GetBytes(salt), 3000).GetBytes(32);
+            var decrypted = new byte[stored.Length - 16];
+            CryptoUtil.Encrypt(new AesCounterMode(derivedKey, stored.Skip(decrypted.Length).ToArray()), stored, 0, decrypted.Length, decrypted, 0);
+            Assert.Equal(File.ReadAllBytes(secret), decrypted);
+        }
+    }
+}
