@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Security.Principal;
-using System.Windows;
+using MessageBox = System.Windows.Forms.MessageBox;
 using VelreLia.Shared.Net.ModelAPI;
 using Newtonsoft.Json;
 
