@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using Newtonsoft.Json;
+using VelreLia.AddIn.Express.Forms;
 using VelreLia.AddIn.Express.Model;
 using VelreLia.Shared.Net.ModelAPI;
 using VelreLia.StandIn.KeyUploader;
@@ -19,6 +21,35 @@ namespace VelreLia.AddIn.Express.Tests
     public sealed class EndToEndEncryptionTests
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "VelreLiaE2ETest-" + Guid.NewGuid().ToString("N"));
+
+        [Fact]
+        public void TheDialogAsksEachRecipientAndTakesOkOnlyWithAValidNumberInEachRowNotSkipped()
+        {
+            using (var dialog = new PhoneNrEntryDialog(new[] { "anne@example.net", "bob@example.org" }))
+            {
+                dialog.Show();
+                var rows = dialog.Rows;
+                var ok = (Button)dialog.Controls["okButton"];
+                Assert.Equal(new[] { "anne@example.net", "bob@example.org" }, rows.Select(r => r.EmailAddress));
+                Assert.True(rows[1].Top >= rows[0].Bottom && ok.Top >= rows[1].Bottom);
+                Assert.Equal(rows[0].Left + rows[0].TextboxLeftOffset, dialog.Controls["phoneHeaderLabel"].Left);
+                Assert.Equal(rows[0].Left + rows[0].CheckboxLeftOffset, dialog.Controls["skipHeaderLabel"].Left);
+                Assert.False(ok.Enabled);
+
+                rows[0].Controls["phoneTextBox"].Text = "+41 79 123 45 67";
+                var bobsNumber = rows[1].Controls["phoneTextBox"];
+                bobsNumber.Text = "+49 12";
+                rows[1].ValidatePhoneNr();
+                Assert.Equal(System.Drawing.Color.PaleVioletRed, bobsNumber.BackColor);
+                Assert.False(ok.Enabled);
+
+                rows[1].Skipped = true;
+                Assert.True(ok.Enabled);
+                Assert.Equal(new Dictionary<string, string> { ["anne@example.net"] = "+41 79 123 45 67" }, dialog.MobileNumbers);
+                ok.PerformClick();
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            }
+        }
 
         [Fact]
         public void PendingKeysArriveAtTheKeyUploaderAndWithoutOneListeningTheStubGivesFalse()
