@@ -104,6 +104,15 @@ namespace VelreLia.AddIn.Express.Tests
         }
 
         [Fact]
+        public void FilesGoFirstThenAnArmedRequestAndNothingWithOutgoingDisabled()
+        {
+            Assert.Equal(SendMethod.WithFiles, SendHelper.GetSendMethod(false, true, true, true));
+            Assert.Equal(SendMethod.WithRequest, SendHelper.GetSendMethod(false, false, true, true));
+            Assert.Equal(SendMethod.Traditional, SendHelper.GetSendMethod(false, true, false, false));
+            Assert.Equal(SendMethod.Traditional, SendHelper.GetSendMethod(true, true, true, true));
+        }
+
+        [Fact]
         public void SentFilesGoToTheInboxAndTheUploadManagerStoresThemTheEncryptedOneUnderTheKeyOfPasswordAndSalt()
         {
             // Encrypted under a password, while the upload manager doesn't run: its job waits in the Inbox.
