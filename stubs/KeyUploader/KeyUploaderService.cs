@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Threading;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using VelreLia.Shared.IO.Pipes;
 using VelreLia.Shared.Net.ModelAPI;
@@ -58,8 +57,9 @@ namespace VelreLia.StandIn.KeyUploader
         /// </summary>
         public void Dispose()
         {
-            var stopped = Task.Run(() => _server.Stop());
-            while (!stopped.Wait(100))
+            var stopped = new Thread(_server.Stop);
+            stopped.Start();
+            while (!stopped.Join(100))
             {
                 using (var client = new NamedPipeClientStream(".", _server.PipeName, PipeDirection.Out))
                 {

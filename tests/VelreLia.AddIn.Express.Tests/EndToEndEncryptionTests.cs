@@ -12,6 +12,10 @@ using VelreLia.Shared.Net.ModelAPI;
 using VelreLia.StandIn.KeyUploader;
 using Xunit;
 
+// WinForms under Mono (libgdiplus) fails when forms are made on several threads at once, and the forms'
+// tests are in several classes: the classes run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace VelreLia.AddIn.Express.Tests
 {
     /// <summary>
