@@ -8,6 +8,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using VelreLia.AddIn.Express.Forms;
 using VelreLia.AddIn.Express.Helpers;
+using VelreLia.AddIn.Express.Model;
 using VelreLia.AddIn.Express.VM;
 using VelreLia.AddIn.Express.VM.Model;
 using VelreLia.Shared.Net.ModelAPI;
@@ -133,6 +134,16 @@ namespace VelreLia.AddIn.Express
 
                 var request = SendHelper.CreateRequest(files, addresses, mailItem.Subject, ApiClient.UserName, security, passwordSettings,
                     form.ExpirationDateTime, form.MaxFileDownloadsCount);
+                // End-to-end encryption: a new key, which each recipient gets by its public key or its mobile number.
+                byte[] key = null;
+                List<PendingKey> pendingKeys = null;
+                if (security == SecuritySetting.EndToEndEncryption)
+                {
+                    key = SendHelper.NewFileKey();
+                    pendingKeys = helper.AddEncWithAuthRequest(request, key, AskMobileNumbers);
+                    if (pendingKeys == null)
+                        return false;
+                }
                 var response = helper.AttachmentsSendOp(request);
                 if (response.HasRejectedItems)
                 {
@@ -142,13 +153,18 @@ namespace VelreLia.AddIn.Express
                     ViewModelLocator.DialogService.ShowMessage(string.Format(AddinResource.RejectedItems, string.Join("\n", dropped)), false);
                 }
 
-                var key = request.HasEncryption() ? SendHelper.DeriveKey(passwordSettings.Password, request.Salt) : null;
+                key = key ?? (request.HasEncryption() ? SendHelper.DeriveKey(passwordSettings.Password, request.Salt) : null);
                 var sentFiles = helper.QueueUploads(request, response, files, key);
 
                 var slot = response.DownloadSlots.First();
                 mailItem.HTMLBody = SendHelper.InsertParagraph(mailItem.HTMLBody, string.Format(AddinResource.DownloadLinkText, slot.SlotURL));
                 foreach (var attachment in hashList.Values.OfType<Attachment>())
                     attachment.Delete();
+                // The keys of the pending recipients that the server took go with the slot to the local key uploader.
+                var pending = pendingKeys?.Where(k => request.RecipientEmailAddresses.Contains(k.Recipient)).ToList();
+                pending?.ForEach(k => k.SlotKey.DownloadSlotId = slot.Id);
+                if (pending?.Count > 0 && !new PendingKeyStub().AddPendingKey(pending))
+                    EventLog?.WriteEntry("The keys of the pending recipients could not be handed to the key uploader", EventLogEntryType.Warning);
                 mailItem.SetSlotId(slot.Id);
                 KeepSentFiles(mailItem, sentFiles);
                 LastDownloadId = slot.Id;
@@ -167,6 +183,16 @@ namespace VelreLia.AddIn.Express
                 if (attachments != null)
                     Marshal.ReleaseComObject(attachments);
             }
+        }
+
+        /// <summary>
+        /// Asks the user for the mobile numbers of the recipients (those not skipped); null when the
+        /// user cancels.
+        /// </summary>
+        private static IDictionary<string, string> AskMobileNumbers(IList<string> addresses)
+        {
+            using (var dialog = new PhoneNrEntryDialog(addresses))
+                return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.MobileNumbers : null;
         }
 
         /// <summary>

@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using VelreLia.AddIn.Express.VM;
 using VelreLia.AddIn.Express.VM.Model;
+using VelreLia.Crypto;
 using VelreLia.Shared.Core;
 using VelreLia.Shared.Net;
 using VelreLia.Shared.Net.ModelAPI;
@@ -75,24 +76,25 @@ namespace VelreLia.AddIn.Express.Helpers
         /// A file's name goes in Base64, as the server takes it; an encrypted file's size and parts
         /// count the counter the upload manager appends. Encryption sends its scheme, protection the
         /// password; both a new salt, from which and the password an encrypted file's key comes.
+        /// End-to-end encryption sends the scheme only: its key is new (see AddEncWithAuthRequest).
         /// </summary>
         public static AttachmentsSendOpRequest CreateRequest(IDictionary<Guid, FileModel> files, IList<RecipientsModel> recipients,
             string subject, string userName, SecuritySetting security, PasswordSettingsModel passwordSettings,
             DateTime? expirationDateTime, byte? maxFileDownloadsCount)
         {
-            bool encrypted = security == SecuritySetting.EncryptionNoAuth;
+            bool encrypted = security == SecuritySetting.EncryptionNoAuth || security == SecuritySetting.EndToEndEncryption;
             var request = new AttachmentsSendOpRequest
             {
                 UserName = userName,
                 Subject = subject,
+                EncScheme = encrypted ? EncScheme : null,
                 RecipientEmailAddresses = recipients.Select(r => r.Address).ToList(),
                 RecipientSlots = recipients.Count,
                 ExpirationDateTime = expirationDateTime,
                 MaxFileDownloadsCount = maxFileDownloadsCount
             };
-            if (encrypted || security == SecuritySetting.PwProtection)
+            if (security == SecuritySetting.EncryptionNoAuth || security == SecuritySetting.PwProtection)
             {
-                request.EncScheme = encrypted ? EncScheme : null;
                 request.Password = encrypted ? null : passwordSettings.Password;
                 request.Salt = Guid.NewGuid().ToString("N");
                 request.SendPassword = passwordSettings.SendInSeperateEmail;
@@ -121,6 +123,50 @@ namespace VelreLia.AddIn.Express.Helpers
         {
             using (var deriveBytes = new Rfc2898DeriveBytes(password, Encoding.ASCII.GetBytes(salt), 3000))
                 return deriveBytes.GetBytes(32);
+        }
+
+        /// <summary>
+        /// A new random key for the files of a send with end-to-end encryption.
+        /// </summary>
+        public static byte[] NewFileKey()
+        {
+            var key = new byte[32];
+            using (var random = RandomNumberGenerator.Create())
+                random.GetBytes(key);
+            return key;
+        }
+
+        /// <summary>
+        /// End-to-end encryption of the request's files with the key. The server tells which
+        /// recipients have a public key (CheckAuthentication): each of them gets the key encrypted to
+        /// it, each other one the mobile number (in E.164) that askMobileNumbers gives for its address,
+        /// in the order of the request's recipients. A recipient given no number (skipped) leaves the
+        /// request. Returns the keys of the pending recipients, their download slot still to be set,
+        /// or null when askMobileNumbers gives null (the user cancelled).
+        /// </summary>
+        public List<PendingKey> AddEncWithAuthRequest(AttachmentsSendOpRequest request, byte[] key,
+            Func<IList<string>, IDictionary<string, string>> askMobileNumbers)
+        {
+            var addresses = request.RecipientEmailAddresses.Distinct().ToList();
+            var auth = Task.Run(() => _apiClient.CheckAuthentication(new CheckAuthRequest { RecipEmails = addresses })).Result;
+            var items = addresses.ToDictionary(a => a, a => auth.Items?.FirstOrDefault(i => string.Equals(i.Email, a, StringComparison.OrdinalIgnoreCase)));
+            var withoutKey = addresses.Where(a => items[a]?.PubKey == null).ToList();
+            var numbers = withoutKey.Count > 0 ? askMobileNumbers(withoutKey) : new Dictionary<string, string>();
+            if (numbers == null)
+                return null;
+
+            request.RecipientEmailAddresses = addresses.Where(a => !withoutKey.Contains(a) || numbers.ContainsKey(a)).ToList();
+            request.RecipientSlots = request.RecipientEmailAddresses.Count;
+            request.EncWithAuthRequest = new EncWithAuthRequest();
+            foreach (var address in request.RecipientEmailAddresses)
+            {
+                var pubKey = items[address]?.PubKey;
+                request.EncWithAuthRequest.IndividualRequests.Add(pubKey.HasValue
+                    ? new EncWithAuthItem { KeyEncrypted = CryptoUtil.RSAEncrypt(pubKey.Value.N, pubKey.Value.E, key) }
+                    : new EncWithAuthItem { MobileNumber = PhoneNrUtil.Format(numbers[address]) });
+            }
+            return request.RecipientEmailAddresses.Where(a => items[a]?.Pending == true)
+                .Select(a => new PendingKey { Recipient = a, SlotKey = new DownloadSlotKey { Key = key } }).ToList();
         }
 
         /// <summary>
