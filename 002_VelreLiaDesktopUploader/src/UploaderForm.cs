@@ -31,7 +31,9 @@ namespace VelreLia.Desktop.Uploader
 
         public UploaderForm() {
             InitializeComponent();
-            
+            // UpdateControl marshals to this thread only once the panel has a handle; the form stays hidden.
+            fileUploadPanel.Handle.ToString();
+
             manager = new UploadManager(eventLog);
             
             manager.FileUploadStarted += manager_FileUploadStarted;

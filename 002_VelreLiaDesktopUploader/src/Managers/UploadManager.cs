@@ -69,8 +69,10 @@ namespace VelreLia.Desktop.Uploader.Managers
             if (!Directory.Exists(ProcessPath))
                 Directory.CreateDirectory(ProcessPath);
 
-            LoadInbox();
+            // Jobs left from earlier runs first: the inbox scan moves its jobs into the processing
+            // folder, where a later scan would queue them a second time.
             LoadProcessing();
+            LoadInbox();
 
             Task.Factory.StartNew(StartPipeServer);
         }
