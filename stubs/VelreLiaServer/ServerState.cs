@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using VelreLia.Shared.Core;
 using VelreLia.Shared.Net;
 using VelreLia.Shared.Net.ModelAPI;
 
@@ -19,20 +20,38 @@ namespace VelreLia.StandIn.Server
         public AttachmentsSendOpRequestFile Meta;
         public DownloadSlot Slot;
         public bool Uploaded;
+        public bool Blocked;
+        public List<DateTime> AccessEvents = new List<DateTime>();
     }
 
     /// <summary>
-    /// A download slot made by a send: the request it came with and its files.
+    /// A download slot made by a send: the request it came with, its files and what happened to it.
     /// </summary>
     public class DownloadSlot
     {
         public Guid Id;
         public AttachmentsSendOpRequest Request;
         public List<StoredFile> Files = new List<StoredFile>();
+        public DateTime Expires;
+        public bool Blocked;
+        public DateTime? LastWebAccess;
+
+        public bool IsExpired => Expires < DateTime.UtcNow;
+    }
+
+    /// <summary>
+    /// An upload request of a client (by its EmailClientHash): one upload slot per recipient.
+    /// </summary>
+    public class UploadRequest
+    {
+        public Guid Id;
+        public string ClientHash;
+        public List<UploadSlotItem> Slots = new List<UploadSlotItem>();
     }
 
     public class ServerState
     {
+        public ServerOptions Options => options;
         private readonly ServerOptions options;
         private readonly Dictionary<string, DateTime> tokens = new Dictionary<string, DateTime>();
 
@@ -42,6 +61,11 @@ namespace VelreLia.StandIn.Server
         public readonly object Sync = new object();
         public readonly Dictionary<Guid, StoredFile> Files = new Dictionary<Guid, StoredFile>();
         public readonly Dictionary<Guid, DownloadSlot> Slots = new Dictionary<Guid, DownloadSlot>();
+        public readonly List<UploadRequest> UploadRequests = new List<UploadRequest>();
+        /// <summary>
+        /// The mails the server was asked to send (POST Email), in order.
+        /// </summary>
+        public readonly List<EmailSubmissionRequestRecipient> Emails = new List<EmailSubmissionRequestRecipient>();
 
         public string DataFolder { get; }
 
@@ -159,15 +183,24 @@ namespace VelreLia.StandIn.Server
 
         /// <summary>
         /// Registers a send: one download slot and a new file id for each file, the file tags echoed.
+        /// Addresses and file extensions the server was started to refuse are answered as rejected;
+        /// a rejected file is not registered.
         /// </summary>
         public AttachmentsSendOpResponse RegisterSend(AttachmentsSendOpRequest request, string apiUrl)
         {
-            var slot = new DownloadSlot { Id = Guid.NewGuid(), Request = request };
+            var slot = new DownloadSlot { Id = Guid.NewGuid(), Request = request, Expires = request.ExpirationDateTime?.ToUniversalTime() ?? DateTime.UtcNow + options.LinkExpiration };
             var response = new AttachmentsSendOpResponse();
+            response.RejectedEmailAddresses = (request.RecipientEmailAddresses ?? new List<string>())
+                .Where(a => options.RejectedAddresses.Contains(a, StringComparer.OrdinalIgnoreCase)).ToList();
             lock (Sync)
             {
                 foreach (var requested in request.Files ?? new List<AttachmentsSendOpRequestFile>())
                 {
+                    if (options.RejectedExtensions.Contains(requested.Extension, StringComparer.OrdinalIgnoreCase))
+                    {
+                        response.RejectedFileTags.Add(requested.Filetag);
+                        continue;
+                    }
                     var meta = new AttachmentsSendOpRequestFile(requested) { Id = Guid.NewGuid() };
                     meta.FileURL = meta.GetFileURL(apiUrl);
                     var file = new StoredFile { Id = meta.Id, Meta = meta, Slot = slot };
@@ -182,6 +215,160 @@ namespace VelreLia.StandIn.Server
             downloadSlot.SlotURL = downloadSlot.Link = downloadSlot.GetSlotURL(apiUrl + "DownloadSlots");
             response.DownloadSlots.Add(downloadSlot);
             return response;
+        }
+
+        #endregion
+
+        #region Download slots
+
+        private DownloadSlot SlotOf(Guid slotId) => Slots.TryGetValue(slotId, out var slot) ? slot : throw new HttpError(HttpStatusCode.NotFound, "no such download slot");
+        private StoredFile FileOf(Guid fileId) => Files.TryGetValue(fileId, out var file) ? file : throw new HttpError(HttpStatusCode.NotFound, "no such file");
+
+        /// <summary>
+        /// What the slot holds and what happened to it; each file's DownloadUrl is under rootUrl.
+        /// </summary>
+        public DownloadSlotResponse DescribeSlot(Guid slotId, string rootUrl)
+        {
+            lock (Sync)
+            {
+                var slot = SlotOf(slotId);
+                var request = slot.Request;
+                return new DownloadSlotResponse
+                {
+                    CloudFiles = slot.Files.Select(f => new DownloadSlotResponseItem
+                    {
+                        FileId = f.Id,
+                        FileName = f.Meta.HumanFileName,
+                        FileSize = ConvertString.CalcHumanFileSize(f.Meta.FileSize),
+                        FileSizeInBytes = f.Meta.FileSize,
+                        DownloadUrl = $"{rootUrl}api/DownloadSlots/{slot.Id}/Files/{f.Id}",
+                        Encrypted = request.HasEncryption(),
+                        IsExpired = slot.IsExpired,
+                        IsBlocked = f.Blocked || slot.Blocked,
+                        AccessEvents = f.AccessEvents.ToArray()
+                    }).ToList(),
+                    Downloadable = !slot.IsExpired && !slot.Blocked && slot.Files.Any(f => f.Uploaded && !f.Blocked && !DownloadsUsedUp(f)),
+                    ProtectionType = request.HasEncryption() ? (request.EncWithAuthRequest?.IndividualRequests?.Count > 0 ? FileProtectionType.E2E_Encryption : FileProtectionType.PW_Encryption)
+                                   : request.HasPWprotection() ? FileProtectionType.PW_Protection : FileProtectionType.Basic,
+                    Salt = request.Salt,
+                    Stamp = request.Stamp,
+                    IsExpired = slot.IsExpired,
+                    IsBlocked = slot.Blocked,
+                    LastWebAccess = slot.LastWebAccess,
+                    MaxFileDownloadsCount = request.MaxFileDownloadsCount
+                };
+            }
+        }
+
+        private static bool DownloadsUsedUp(StoredFile file) => file.Slot.Request.MaxFileDownloadsCount is byte max && file.AccessEvents.Count >= max;
+
+        /// <summary>
+        /// The bytes of an uploaded file of the slot, recorded as an access event; refused (403) when
+        /// the file or slot is blocked or expired or the file's downloads are used up.
+        /// </summary>
+        public byte[] Download(Guid slotId, Guid fileId)
+        {
+            lock (Sync)
+            {
+                var slot = SlotOf(slotId);
+                var file = slot.Files.FirstOrDefault(f => f.Id == fileId && f.Uploaded) ?? throw new HttpError(HttpStatusCode.NotFound, "no such file in the slot");
+                if (slot.Blocked || file.Blocked || slot.IsExpired || DownloadsUsedUp(file))
+                    throw new HttpError(HttpStatusCode.Forbidden, "the file can no longer be downloaded");
+
+                var bytes = ReadFile(fileId);
+                var now = DateTime.UtcNow;
+                file.AccessEvents.Add(now);
+                slot.LastWebAccess = now;
+                return bytes;
+            }
+        }
+
+        public bool BlockFile(Guid fileId, bool blocked)
+        {
+            lock (Sync)
+                FileOf(fileId).Blocked = blocked;
+            return true;
+        }
+
+        public bool BlockSlot(Guid slotId, bool blocked)
+        {
+            lock (Sync)
+                SlotOf(slotId).Blocked = blocked;
+            return true;
+        }
+
+        /// <summary>
+        /// Deletes every file of the slot (the slot is the list of files).
+        /// </summary>
+        public bool DeleteSlotFiles(Guid slotId)
+        {
+            List<StoredFile> files;
+            lock (Sync)
+                files = SlotOf(slotId).Files.ToList();
+            files.ForEach(f => DeleteFile(f.Id));
+            return true;
+        }
+
+        #endregion
+
+        #region Clients
+
+        /// <summary>
+        /// Each address with its registered public key, if any, and whether its key is pending.
+        /// </summary>
+        public CheckAuthResponse CheckAuthentication(CheckAuthRequest request)
+        {
+            return new CheckAuthResponse
+            {
+                Items = (request.RecipEmails ?? new List<string>()).Select(address =>
+                {
+                    options.PublicKeys.TryGetValue(address, out var key);
+                    bool pending = string.Equals(key, "pending", StringComparison.OrdinalIgnoreCase);
+                    return new CheckAuthResponseItem { Email = address, Pending = pending, PubKey = key == null || pending ? (RSAPublicKey?)null : (RSAPublicKey)key };
+                }).ToList()
+            };
+        }
+
+        /// <summary>
+        /// Registers an upload request: one upload slot, with its link, per recipient.
+        /// </summary>
+        public UploadRegistrationResponse RegisterUploadRequest(UploadRegistrationRequest request, string rootUrl)
+        {
+            var uploadRequest = new UploadRequest { Id = Guid.NewGuid(), ClientHash = request.EmailClientHash };
+            foreach (var recipient in request.Recipients ?? new List<UploadRegistrationRequestRecipient>())
+            {
+                var slot = new UploadSlotItem { Id = Guid.NewGuid(), UploaderHash = recipient.EmailHash };
+                slot.SlotURL = slot.Link = slot.GetSlotURL(rootUrl);
+                uploadRequest.Slots.Add(slot);
+            }
+            lock (Sync)
+                UploadRequests.Add(uploadRequest);
+
+            var response = new UploadRegistrationResponse { Id = uploadRequest.Id };
+            uploadRequest.Slots.ForEach(response.Slots.Add);
+            return response;
+        }
+
+        /// <summary>
+        /// The upload slots of all upload requests of the client.
+        /// </summary>
+        public UploadSubmissionsResponse UploadSlotsOf(UploadSubmissionsRequest request)
+        {
+            var response = new UploadSubmissionsResponse();
+            lock (Sync)
+                foreach (var uploadRequest in UploadRequests.Where(r => r.ClientHash == request.EmailClientHash))
+                    foreach (var slot in uploadRequest.Slots)
+                        response.UploadSlots.Add(new UploadSubmissionsResponseSlot { Id = slot.Id, UploaderHash = slot.UploaderHash, UploadRequestId = uploadRequest.Id });
+            return response;
+        }
+
+        public int QueueEmails(EmailSubmissionRequest request)
+        {
+            lock (Sync)
+            {
+                Emails.AddRange(request.Recipients ?? new List<EmailSubmissionRequestRecipient>());
+                return Emails.Count;
+            }
         }
 
         #endregion

@@ -17,7 +17,9 @@ namespace VelreLia.StandIn.Server
 {
     /// <summary>
     /// Start settings: the URL to listen on (null: a free port on 127.0.0.1), the API key and secret
-    /// that get a token, the data folder (null: a new temporary folder) and the token lifetime.
+    /// that get a token, the data folder (null: a new temporary folder), the token lifetime, the link
+    /// lifetime, the languages (the first is the user's), the addresses and file extensions a send
+    /// refuses, and the registered RSA public keys ("N,E" in Base64, or "pending") by address.
     /// </summary>
     public class ServerOptions
     {
@@ -26,6 +28,11 @@ namespace VelreLia.StandIn.Server
         public string ApiSecret;
         public string DataFolder;
         public int TokenLifetime = 3600;
+        public TimeSpan LinkExpiration = TimeSpan.FromDays(7);
+        public List<string> Languages = new List<string> { "en", "de", "nl" };
+        public List<string> RejectedAddresses = new List<string>();
+        public List<string> RejectedExtensions = new List<string>();
+        public Dictionary<string, string> PublicKeys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     }
 
     /// <summary>
@@ -92,6 +99,8 @@ namespace VelreLia.StandIn.Server
 
             Map("POST", "Token", IssueToken, anonymous: true);
             MapUploadCalls();
+            MapSlotCalls();
+            MapClientCalls();
 
             listener.Prefixes.Add(Url);
             listener.Start();
@@ -180,9 +189,9 @@ namespace VelreLia.StandIn.Server
 
             try
             {
-                var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
+                var bytes = result as byte[] ?? Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
                 context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json; charset=utf-8";
+                context.Response.ContentType = result is byte[] ? "application/octet-stream" : "application/json; charset=utf-8";
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
