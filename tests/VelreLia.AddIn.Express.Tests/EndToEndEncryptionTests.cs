@@ -3,13 +3,20 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using VelreLia.AddIn.Express.Forms;
+using VelreLia.AddIn.Express.Helpers;
 using VelreLia.AddIn.Express.Model;
+using VelreLia.AddIn.Express.VM;
+using VelreLia.AddIn.Express.VM.Model;
+using VelreLia.Crypto;
+using VelreLia.Shared.Net;
 using VelreLia.Shared.Net.ModelAPI;
 using VelreLia.StandIn.KeyUploader;
+using VelreLia.StandIn.Server;
 using Xunit;
 
 // WinForms under Mono (libgdiplus) fails when forms are made on several threads at once, and the forms'
@@ -52,6 +59,51 @@ namespace VelreLia.AddIn.Express.Tests
                 Assert.Equal(new Dictionary<string, string> { ["anne@example.net"] = "+41 79 123 45 67" }, dialog.MobileNumbers);
                 ok.PerformClick();
                 Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            }
+        }
+
+        [Fact]
+        public void TheRequestCarriesTheFileKeyEncryptedToARecipientsPublicKeyAndTheMobileNumberOfOneWithout()
+        {
+            using (var rsa = new RSACryptoServiceProvider(2048))
+            {
+                var publicKey = rsa.ExportParameters(false);
+                var options = new ServerOptions { Url = null, ApiKey = "e2e-key", ApiSecret = "e2e-secret" };
+                options.PublicKeys["anne@example.net"] = new RSAPublicKey { N = publicKey.Modulus, E = publicKey.Exponent }.ToB64();
+                options.PublicKeys["bob@example.org"] = "pending";
+                using (var server = StandInServer.Start(options))
+                {
+                    Directory.CreateDirectory(_folder);
+                    var source = Path.Combine(_folder, "report.pdf");
+                    File.WriteAllText(source, "report");
+                    var files = new Dictionary<Guid, FileModel> { [Guid.NewGuid()] = new FileModel { FileLocation = source, FileName = "report.pdf" } };
+                    var recipients = new[] { "anne@example.net", "bob@example.org", "carl@example.com" }.Select(a => new RecipientsModel(a)).ToList();
+                    var helper = new SendHelper(new WebApiClient(server.ApiUrl, "e2e-key", "e2e-secret"), _folder);
+                    var request = SendHelper.CreateRequest(files, recipients, "Report", "DOMAIN\\user", SecuritySetting.EndToEndEncryption, null, null, null);
+                    var key = SendHelper.NewFileKey();
+                    IList<string> asked = null;
+
+                    // Carl's row is skipped: he has no number.
+                    var pending = helper.AddEncWithAuthRequest(request, key, addresses =>
+                    {
+                        asked = addresses;
+                        return new Dictionary<string, string> { ["bob@example.org"] = "+41 79 123 45 67" };
+                    });
+                    helper.AttachmentsSendOp(request);
+
+                    Assert.Equal(new[] { "bob@example.org", "carl@example.com" }, asked);
+                    var sent = server.State.Slots.Values.Single().Request;
+                    Assert.Equal(new[] { "anne@example.net", "bob@example.org" }, sent.RecipientEmailAddresses);
+                    Assert.Equal(SendHelper.EncScheme, sent.EncScheme);
+                    Assert.Equal("report".Length + SendHelper.CounterSize, sent.Files.Single().FileSize);
+                    var items = sent.EncWithAuthRequest.IndividualRequests;
+                    Assert.Equal(key, CryptoUtil.RSADecrypt(rsa.ExportParameters(true), items[0].KeyEncrypted));
+                    Assert.False(items[0].IsMobileNumberProvided());
+                    Assert.Equal("+41791234567", items[1].MobileNumber);
+                    Assert.False(items[1].IsKeyProvided());
+                    Assert.Equal("bob@example.org", pending.Single().Recipient);
+                    Assert.Equal(key, pending.Single().SlotKey.Key);
+                }
             }
         }
 
