@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
+using Moq;
 using Newtonsoft.Json;
 using VelreLia.AddIn.Express.Helpers;
 using VelreLia.AddIn.Express.VM;
@@ -148,6 +149,46 @@ namespace VelreLia.AddIn.Express.Tests
             var decrypted = new byte[stored.Length - 16];
             CryptoUtil.Encrypt(new AesCounterMode(derivedKey, stored.Skip(decrypted.Length).ToArray()), stored, 0, decrypted.Length, decrypted, 0);
             Assert.Equal(File.ReadAllBytes(secret), decrypted);
+        }
+        [Fact]
+        public void AFileTagAndAnAddressTheServerRefusesLeaveTheRequestAndOnlyTheAcceptedFileIsQueued()
+        {
+            using (var server = StandInServer.Start(new ServerOptions { Url = null, ApiKey = Key, ApiSecret = Secret,
+                RejectedAddresses = { "bob@example.org" }, RejectedExtensions = { ".exe" } }))
+            {
+                var helper = new SendHelper(new WebApiClient(server.ApiUrl, Key, Secret), _folder);
+                var files = Files(Source("report.pdf", 2000), Source("setup.exe", 3000));
+                var request = SendHelper.CreateRequest(files, _recipients, "Refused", "DOMAIN\\user", SecuritySetting.Disabled, null, null, null);
+                var response = helper.AttachmentsSendOp(request);
+                Assert.True(response.HasRejectedItems);
+
+                // The mail's own recipients are Outlook's; this one has none left to drop.
+                var mail = new Mock<MailItem>();
+                mail.Setup(m => m.Recipients.GetEnumerator()).Returns(new object[0].GetEnumerator());
+                var filesList = files.Values.ToList();
+                var hashList = files.ToDictionary(f => f.Key, f => (object)f.Value);
+                MailItemHelper.FilterContent(request, response, mail.Object, filesList, hashList);
+
+                Assert.Equal(new[] { "anne@example.net" }, request.RecipientEmailAddresses);
+                Assert.Equal(new[] { "report.pdf" }, request.Files.Select(f => f.HumanFileName));
+                Assert.Equal(new[] { "report.pdf" }, filesList.Select(f => f.FileName));
+                var sent = helper.QueueUploads(request, response, files, null).Single();
+                Assert.Equal("report.pdf", sent.HumanFileName);
+                Assert.Equal(new[] { $"{sent.Id}.json" }, Directory.GetFiles(Path.Combine(_folder, "Inbox")).Select(Path.GetFileName));
+            }
+        }
+
+        [Fact]
+        public void AnUploadRequestGivesEachRecipientTheLinkOfItsOwnSlot()
+        {
+            var links = _helper.RequestUploads(_recipients, "me@example.com", "Please send the signed contract", "Contract");
+
+            var uploadRequest = _server.State.UploadRequests.Single();
+            Assert.Equal(EmailHasher.Hash(new MailAddress("me@example.com")), uploadRequest.ClientHash);
+            Assert.Equal(_recipients.Select(r => r.Address), links.Keys);
+            Assert.Equal(2, links.Values.Distinct().Count());
+            foreach (var link in links)
+                Assert.Equal(EmailHasher.Hash(new MailAddress(link.Key)), uploadRequest.Slots.Single(s => s.SlotURL == link.Value).UploaderHash);
         }
     }
 }
