@@ -45,6 +45,7 @@ namespace VelreLia.AddIn.Express.Tests
         public void Dispose()
         {
             _server.Dispose();
+            Directory.Delete(_folder, true);
         }
 
         private string Source(string name, int size)
