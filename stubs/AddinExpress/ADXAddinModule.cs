@@ -43,14 +43,6 @@ namespace AddinExpress.MSO
 
         /// <summary>Raised when Outlook sends an item; a handler may cancel the send.</summary>
         public event ADXOlItemSend_EventHandler ItemSend;
-
-        /// <summary>Host side: Outlook sends the item; false when a handler cancelled the send.</summary>
-        public bool SendItem(object item)
-        {
-            var e = new ADXOlItemSendEventArgs(item);
-            ItemSend?.Invoke(this, e);
-            return !e.Cancel;
-        }
     }
 
     /// <summary>Handler of Outlook's send of an item.</summary>
