@@ -32,7 +32,7 @@ namespace VelreLia.Desktop.Uploader
         public UploaderForm() {
             InitializeComponent();
             // UpdateControl marshals to this thread only once the panel has a handle; the form stays hidden.
-            fileUploadPanel.Handle.ToString();
+            IntPtr panelHandle = fileUploadPanel.Handle;
 
             manager = new UploadManager(eventLog);
             

@@ -165,15 +165,17 @@ namespace VelreLia.StandIn.Server
                 var route = routes.FirstOrDefault(r => r.Method == request.HttpMethod && (match = r.Path.Match(path)).Success)
                             ?? throw new HttpError(HttpStatusCode.NotFound, "no such call: " + request.HttpMethod + " /" + path);
 
+                // The body is read first, also for a refused call: a client still sending it would
+                // otherwise see the connection reset instead of the 401.
+                var body = new MemoryStream();
+                request.InputStream.CopyTo(body);
+
                 if (!route.Anonymous)
                 {
                     var authorization = request.Headers["Authorization"] ?? string.Empty;
                     if (!authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) || !State.IsValidToken(authorization.Substring(7).Trim()))
                         throw new HttpError(HttpStatusCode.Unauthorized, "Authorization has been denied for this request.");
                 }
-
-                var body = new MemoryStream();
-                request.InputStream.CopyTo(body);
                 result = route.Handler(new Call { Request = request, Path = match, Body = body.ToArray() });
             }
             catch (HttpError e)

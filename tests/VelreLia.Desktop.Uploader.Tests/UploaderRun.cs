@@ -27,6 +27,9 @@ namespace VelreLia.Desktop.Uploader.Tests
     {
         private const string Key = "test-key", Secret = "test-secret";
         private readonly Dictionary<string, object> saved = new Dictionary<string, object>();
+        // Kept open for the run: Mono then answers every reader in this process from it, whatever
+        // other processes write to the registry meanwhile.
+        private readonly RegistryKey settings = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(@"Software\VelreLia");
 
         public readonly StandInServer Server = StandInServer.Start(new ServerOptions { Url = null, ApiKey = Key, ApiSecret = Secret });
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "VelreLiaUploaderTest-" + Guid.NewGuid().ToString("N"));
@@ -159,23 +162,21 @@ namespace VelreLia.Desktop.Uploader.Tests
             }
             Server.Dispose();
             SetSettings(saved.ToDictionary(p => p.Key, p => p.Value));
+            settings.Dispose();
         }
 
         private void SetSettings(Dictionary<string, object> values)
         {
-            using (var key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(@"Software\VelreLia"))
+            foreach (var value in values)
             {
-                foreach (var value in values)
-                {
-                    if (!saved.ContainsKey(value.Key))
-                        saved[value.Key] = key.GetValue(value.Key);
-                    if (value.Value == null)
-                        key.DeleteValue(value.Key, false);
-                    else
-                        key.SetValue(value.Key, value.Value);
-                }
-                key.Flush(); // Mono writes a changed key to disk only a few seconds later
+                if (!saved.ContainsKey(value.Key))
+                    saved[value.Key] = settings.GetValue(value.Key);
+                if (value.Value == null)
+                    settings.DeleteValue(value.Key, false);
+                else
+                    settings.SetValue(value.Key, value.Value);
             }
+            settings.Flush();
         }
     }
 }

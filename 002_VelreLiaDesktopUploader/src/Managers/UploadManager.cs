@@ -292,18 +292,19 @@ namespace VelreLia.Desktop.Uploader.Managers
                 uploadFilePart.IsUploaded = true;
                 // Interlocked because parts of one file finish on different threads; the count
                 // drives the commit check.
-                Interlocked.Increment(ref uploadFilePart.UploadFile.counter);
+                var uploadedParts = Interlocked.Increment(ref uploadFilePart.UploadFile.counter);
 
                 if (!uploadFilePart.UploadFile.cancelationToken.IsCancellationRequested)
                     lock (LockObj)
                         FileManager.WriteProgressFile(uploadFilePart, ProcessPath);
 
-                FileUploadProgress?.Invoke(this, new FileUploadProgressEventArgs(uploadFilePart.UploadFile, uploadFilePart.UploadFile.counter));
+                FileUploadProgress?.Invoke(this, new FileUploadProgressEventArgs(uploadFilePart.UploadFile, uploadedParts));
 
                 var numberOfParts = uploadFilePart.UploadFile.NumberOfParts;
 
-                // A file is committed when its last counted part finishes.
-                if (numberOfParts == 1 || numberOfParts == uploadFilePart.UploadFile.counter) CommitFile(uploadFilePart.UploadFile);
+                // A file is committed once, by the part whose own increment reaches the part count
+                // (read again, the field could show the full count to two parts).
+                if (numberOfParts == 1 || numberOfParts == uploadedParts) CommitFile(uploadFilePart.UploadFile);
             }
             catch (FileNotFoundException)
             {
