@@ -62,6 +62,7 @@ namespace VelreLia.AddIn.Express
         internal ADXRibbonButton btnNewMailWithDms4Legal;
         internal ADXRibbonButton btnConvert;
         internal ADXRibbonButton btnRequestUpload;
+        internal ADXRibbonButton btnDownload;
 
         private ADXOlFormsCollectionItem filesFormItem;
         private ADXOlFormsCollectionItem requestFormItem;
@@ -94,16 +95,19 @@ namespace VelreLia.AddIn.Express
             this.btnNewMailWithDms4Legal = new ADXRibbonButton { Caption = "New mail with DMS4Legal files", Ribbons = ADXRibbons.Explorer };
             this.btnConvert = new ADXRibbonButton { Caption = "Convert attachments", Ribbons = ADXRibbons.ComposeInspector };
             this.btnRequestUpload = new ADXRibbonButton { Caption = "Request upload", Ribbons = ADXRibbons.ComposeInspector, ToggleButton = true };
+            this.btnDownload = new ADXRibbonButton { Caption = "Download files", Ribbons = ADXRibbons.ReadInspector };
             this.btnNewMailWithFiles.OnClick += new ADXRibbonButtonClick_EventHandler(this.btnNewMailWithFiles_OnClick);
             this.btnNewMailWithRequest.OnClick += new ADXRibbonButtonClick_EventHandler(this.btnNewMailWithRequest_OnClick);
             this.btnNewMailWithDms4Legal.OnClick += new ADXRibbonButtonClick_EventHandler(this.btnNewMailWithDms4Legal_OnClick);
             this.btnConvert.OnClick += new ADXRibbonButtonClick_EventHandler(this.btnConvert_OnClick);
             this.btnRequestUpload.OnClick += new ADXRibbonButtonClick_EventHandler(this.btnRequestUpload_OnClick);
+            this.btnDownload.OnClick += new ADXRibbonButtonClick_EventHandler(this.btnDownload_OnClick);
             this.RibbonButtons.Add(this.btnNewMailWithFiles);
             this.RibbonButtons.Add(this.btnNewMailWithRequest);
             this.RibbonButtons.Add(this.btnNewMailWithDms4Legal);
             this.RibbonButtons.Add(this.btnConvert);
             this.RibbonButtons.Add(this.btnRequestUpload);
+            this.RibbonButtons.Add(this.btnDownload);
 
             this.filesFormItem = new ADXOlFormsCollectionItem(typeof(InspectorAdxFilesFormWPF), ADXOlWindows.ComposeInspector);
             this.requestFormItem = new ADXOlFormsCollectionItem(typeof(InspectorAdxRequestFormWPF), ADXOlWindows.ComposeInspector);
@@ -446,6 +450,33 @@ namespace VelreLia.AddIn.Express
                 form.Show();
             else
                 form.Hide();
+        }
+
+        /// <summary>
+        /// Downloads the files of the read window's mail: the slot id comes from its VelreLia download
+        /// link, the rest runs in DownloadHelper.
+        /// </summary>
+        private void btnDownload_OnClick(object sender, object context, bool pressed)
+        {
+            object currentItem = null;
+            try
+            {
+                currentItem = (context as Inspector)?.CurrentItem;
+                var slotId = DownloadHelper.GetSlotId((currentItem as MailItem)?.HTMLBody);
+                if (slotId == null)
+                    ViewModelLocator.DialogService.ShowMessage(AddinResource.NoDownloadLink, false);
+                else
+                    _ = new DownloadHelper(ApiClient, ViewModelLocator.DialogService, EventLog).DownloadAsync(slotId);
+            }
+            catch (Exception ex)
+            {
+                EventLog?.WriteEntry("Error reading the download link: \n " + ex.Message + "\n " + ex.StackTrace, EventLogEntryType.Error);
+            }
+            finally
+            {
+                if (currentItem != null)
+                    Marshal.ReleaseComObject(currentItem);
+            }
         }
 
         #endregion

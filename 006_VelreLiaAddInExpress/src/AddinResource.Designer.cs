@@ -263,5 +263,41 @@ namespace VelreLia.AddIn.Express {
                 return ResourceManager.GetString("UploadLinkText", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The sender has blocked these files: they can't be downloaded.
+        /// </summary>
+        internal static string DownloadBlocked {
+            get {
+                return ResourceManager.GetString("DownloadBlocked", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The link to these files has expired: they can't be downloaded.
+        /// </summary>
+        internal static string DownloadExpired {
+            get {
+                return ResourceManager.GetString("DownloadExpired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to These files have been downloaded as often as the sender allows: they can't be downloaded again.
+        /// </summary>
+        internal static string DownloadMaxed {
+            get {
+                return ResourceManager.GetString("DownloadMaxed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This message holds no VelreLia download link.
+        /// </summary>
+        internal static string NoDownloadLink {
+            get {
+                return ResourceManager.GetString("NoDownloadLink", resourceCulture);
+            }
+        }
     }
 }

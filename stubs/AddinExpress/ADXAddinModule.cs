@@ -73,7 +73,8 @@ namespace AddinExpress.MSO
     public enum ADXRibbons
     {
         Explorer,
-        ComposeInspector
+        ComposeInspector,
+        ReadInspector
     }
 
     /// <summary>Handler of a ribbon button click: the window (Explorer or Inspector) it was clicked in, and for a
