@@ -17,7 +17,9 @@ namespace VelreLia.StandIn.Server
 {
     /// <summary>
     /// Start settings: the URL to listen on (null: a free port on 127.0.0.1), the API key and secret
-    /// that get a token, the data folder (null: a new temporary folder) and the token lifetime.
+    /// that get a token, the data folder (null: a new temporary folder), the token lifetime, the link
+    /// lifetime, the languages (the first is the user's), the addresses and file extensions a send
+    /// refuses, and the registered RSA public keys ("N,E" in Base64, or "pending") by address.
     /// </summary>
     public class ServerOptions
     {
@@ -26,9 +28,12 @@ namespace VelreLia.StandIn.Server
         public string ApiSecret;
         public string DataFolder;
         public int TokenLifetime = 3600;
-        public List<string> Languages = new List<string>();
+        public TimeSpan LinkExpiration = TimeSpan.FromDays(7);
+        public List<string> Languages = new List<string> { "en", "de", "nl" };
         public string UserLanguage;
-        public TimeSpan LinkExpiration = TimeSpan.FromDays(3);
+        public List<string> RejectedAddresses = new List<string>();
+        public List<string> RejectedExtensions = new List<string>();
+        public Dictionary<string, string> PublicKeys = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
     }
 
     /// <summary>
@@ -95,7 +100,8 @@ namespace VelreLia.StandIn.Server
 
             Map("POST", "Token", IssueToken, anonymous: true);
             MapUploadCalls();
-            MapAddinCalls(options);
+            MapSlotCalls();
+            MapClientCalls();
 
             listener.Prefixes.Add(Url);
             listener.Start();
@@ -160,15 +166,17 @@ namespace VelreLia.StandIn.Server
                 var route = routes.FirstOrDefault(r => r.Method == request.HttpMethod && (match = r.Path.Match(path)).Success)
                             ?? throw new HttpError(HttpStatusCode.NotFound, "no such call: " + request.HttpMethod + " /" + path);
 
+                // The body is read first, also for a refused call: a client still sending it would
+                // otherwise see the connection reset instead of the 401.
+                var body = new MemoryStream();
+                request.InputStream.CopyTo(body);
+
                 if (!route.Anonymous)
                 {
                     var authorization = request.Headers["Authorization"] ?? string.Empty;
                     if (!authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) || !State.IsValidToken(authorization.Substring(7).Trim()))
                         throw new HttpError(HttpStatusCode.Unauthorized, "Authorization has been denied for this request.");
                 }
-
-                var body = new MemoryStream();
-                request.InputStream.CopyTo(body);
                 result = route.Handler(new Call { Request = request, Path = match, Body = body.ToArray() });
             }
             catch (HttpError e)
@@ -184,9 +192,9 @@ namespace VelreLia.StandIn.Server
 
             try
             {
-                var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
+                var bytes = result as byte[] ?? Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
                 context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json; charset=utf-8";
+                context.Response.ContentType = result is byte[] ? "application/octet-stream" : "application/json; charset=utf-8";
                 context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();

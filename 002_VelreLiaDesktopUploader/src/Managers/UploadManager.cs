@@ -69,8 +69,10 @@ namespace VelreLia.Desktop.Uploader.Managers
             if (!Directory.Exists(ProcessPath))
                 Directory.CreateDirectory(ProcessPath);
 
-            LoadInbox();
+            // Jobs left from earlier runs first: the inbox scan moves its jobs into the processing
+            // folder, where a later scan would queue them a second time.
             LoadProcessing();
+            LoadInbox();
 
             Task.Factory.StartNew(StartPipeServer);
         }
@@ -290,18 +292,19 @@ namespace VelreLia.Desktop.Uploader.Managers
                 uploadFilePart.IsUploaded = true;
                 // Interlocked because parts of one file finish on different threads; the count
                 // drives the commit check.
-                Interlocked.Increment(ref uploadFilePart.UploadFile.counter);
+                var uploadedParts = Interlocked.Increment(ref uploadFilePart.UploadFile.counter);
 
                 if (!uploadFilePart.UploadFile.cancelationToken.IsCancellationRequested)
                     lock (LockObj)
                         FileManager.WriteProgressFile(uploadFilePart, ProcessPath);
 
-                FileUploadProgress?.Invoke(this, new FileUploadProgressEventArgs(uploadFilePart.UploadFile, uploadFilePart.UploadFile.counter));
+                FileUploadProgress?.Invoke(this, new FileUploadProgressEventArgs(uploadFilePart.UploadFile, uploadedParts));
 
                 var numberOfParts = uploadFilePart.UploadFile.NumberOfParts;
 
-                // A file is committed when its last counted part finishes.
-                if (numberOfParts == 1 || numberOfParts == uploadFilePart.UploadFile.counter) CommitFile(uploadFilePart.UploadFile);
+                // A file is committed once, by the part whose own increment reaches the part count
+                // (read again, the field could show the full count to two parts).
+                if (numberOfParts == 1 || numberOfParts == uploadedParts) CommitFile(uploadFilePart.UploadFile);
             }
             catch (FileNotFoundException)
             {
