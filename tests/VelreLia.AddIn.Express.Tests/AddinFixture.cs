@@ -90,13 +90,15 @@ namespace VelreLia.AddIn.Express.Tests
         public List<string> Questions { get; } = new List<string>();
         public string[] FilesToOpen { get; set; }
         public bool Answer { get; set; }
+        public string SaveAs { get; set; }
+        public string Password { get; set; }
 
         public void ShowMessage(string msg, bool isError, string title = null) => Messages.Add(msg);
         public bool AskBooleanQuestion(string msg, string title) { Questions.Add(msg); return Answer; }
         public string[] ShowOpenMulti(string filter, string initDir = "", string title = "") => FilesToOpen;
         public string ShowOpen(string filter, string initDir = "", string title = "") => throw new NotSupportedException();
-        public string ShowSave(string filter, string initDir = "", string title = "", string fileName = "") => throw new NotSupportedException();
-        public PasswordSettingsModel ShowPasswordSettingsDialog(PasswordSettingsModel settings, bool cancelable) => throw new NotSupportedException();
+        public string ShowSave(string filter, string initDir = "", string title = "", string fileName = "") => SaveAs;
+        public PasswordSettingsModel ShowPasswordSettingsDialog(PasswordSettingsModel settings, bool cancelable) => new PasswordSettingsModel { Password = Password };
         public bool ShowRecipientConfirmationDialog(RecipientConfirmationArgs args) => throw new NotSupportedException();
     }
 }

@@ -66,12 +66,12 @@ namespace VelreLia.AddIn.Express.Tests
         /// The upload manager as UploaderForm makes it, with the settings it reads from the registry
         /// pointing at the stand-in and this test's cache folder (the previous values are put back).
         /// </summary>
-        private UploadManager StartUploadManager()
+        internal static UploadManager StartUploadManager(string apiUrl, string apiKey, string secret, string folder)
         {
             // Under Mono the pool maximum that UploadManager sets would starve its synchronous WebClient
             // calls; a higher minimum makes Mono keep the pool larger.
             ThreadPool.SetMinThreads(16, 16);
-            var settings = new Dictionary<string, object> { ["ApiUrl"] = _server.ApiUrl, ["ApiKey"] = Key, ["ApiSecret"] = Secret, ["UploadManagerCacheLocation"] = _folder };
+            var settings = new Dictionary<string, object> { ["ApiUrl"] = apiUrl, ["ApiKey"] = apiKey, ["ApiSecret"] = secret, ["UploadManagerCacheLocation"] = folder };
             using (var key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(@"Software\VelreLia"))
             {
                 var previous = settings.ToDictionary(s => s.Key, s => key.GetValue(s.Key));
@@ -94,7 +94,7 @@ namespace VelreLia.AddIn.Express.Tests
             }
         }
 
-        private static void WaitFor(Func<bool> condition)
+        internal static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
@@ -135,7 +135,7 @@ namespace VelreLia.AddIn.Express.Tests
             Assert.Equal(secret, job.FileLocation);
 
             // Plain, with the upload manager running: the signal on its pipe makes it read the Inbox.
-            var uploadManager = StartUploadManager();
+            var uploadManager = StartUploadManager(_server.ApiUrl, Key, Secret, _folder);
             var plain = Source("plain.txt", 1000);
             files = Files(plain);
             request = SendHelper.CreateRequest(files, _recipients, "Plain", "DOMAIN\\user", SecuritySetting.Disabled, null, null, null);
