@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Win32;
 using VelreLia.AddIn.Express.VM;
@@ -49,18 +50,32 @@ namespace VelreLia.AddIn.Express.Tests
         public AddinFixture()
         {
             Settings["ApiUrl"] = Server.ApiUrl;
-            var previous = new Dictionary<string, object>();
+            Module = WithSettings(Settings, () =>
+            {
+                var module = new AddinModule();
+                module.ConnectHost(null);
+                return module;
+            });
+            SimpleIoc.Default.Unregister<IDialogService>();
+            SimpleIoc.Default.Register<IDialogService>(() => Dialogs);
+        }
+
+        public void Dispose() => Server.Dispose();
+
+        /// <summary>
+        /// Runs start with the settings written to Software\VelreLia, where the module and the upload
+        /// manager read them, and puts the previous values back afterwards.
+        /// </summary>
+        internal static T WithSettings<T>(IDictionary<string, object> settings, Func<T> start)
+        {
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\VelreLia"))
             {
-                foreach (var setting in Settings)
-                {
-                    previous[setting.Key] = key.GetValue(setting.Key);
+                var previous = settings.ToDictionary(s => s.Key, s => key.GetValue(s.Key));
+                foreach (var setting in settings)
                     key.SetValue(setting.Key, setting.Value);
-                }
                 try
                 {
-                    Module = new AddinModule();
-                    Module.ConnectHost(null);
+                    return start();
                 }
                 finally
                 {
@@ -73,11 +88,7 @@ namespace VelreLia.AddIn.Express.Tests
                     }
                 }
             }
-            SimpleIoc.Default.Unregister<IDialogService>();
-            SimpleIoc.Default.Register<IDialogService>(() => Dialogs);
         }
-
-        public void Dispose() => Server.Dispose();
     }
 
     [CollectionDefinition("Addin")]

@@ -41,14 +41,7 @@ namespace VelreLia.AddIn.Express.Tests
             Directory.Delete(_folder, true);
         }
 
-        private string Source(string name, int size)
-        {
-            var path = Path.Combine(_folder, name);
-            var bytes = new byte[size];
-            new Random(size).NextBytes(bytes);
-            File.WriteAllBytes(path, bytes);
-            return path;
-        }
+        private string Source(string name, int size) => SendTests.Source(_folder, name, size);
 
         /// <summary>
         /// Sends the files as the add-in does and gives the slot id of the link the sent mail carries;

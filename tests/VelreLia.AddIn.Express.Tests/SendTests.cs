@@ -8,7 +8,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Microsoft.Office.Interop.Outlook;
-using Microsoft.Win32;
 using Moq;
 using Newtonsoft.Json;
 using VelreLia.AddIn.Express.Helpers;
@@ -48,9 +47,14 @@ namespace VelreLia.AddIn.Express.Tests
             Directory.Delete(_folder, true);
         }
 
-        private string Source(string name, int size)
+        private string Source(string name, int size) => Source(_folder, name, size);
+
+        /// <summary>
+        /// A file of size random bytes (the same for the same size) in folder.
+        /// </summary>
+        internal static string Source(string folder, string name, int size)
         {
-            var path = Path.Combine(_folder, name);
+            var path = Path.Combine(folder, name);
             var bytes = new byte[size];
             new Random(size).NextBytes(bytes);
             File.WriteAllBytes(path, bytes);
@@ -72,26 +76,7 @@ namespace VelreLia.AddIn.Express.Tests
             // calls; a higher minimum makes Mono keep the pool larger.
             ThreadPool.SetMinThreads(16, 16);
             var settings = new Dictionary<string, object> { ["ApiUrl"] = apiUrl, ["ApiKey"] = apiKey, ["ApiSecret"] = secret, ["UploadManagerCacheLocation"] = folder };
-            using (var key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32).CreateSubKey(@"Software\VelreLia"))
-            {
-                var previous = settings.ToDictionary(s => s.Key, s => key.GetValue(s.Key));
-                foreach (var setting in settings)
-                    key.SetValue(setting.Key, setting.Value);
-                try
-                {
-                    return new UploadManager();
-                }
-                finally
-                {
-                    foreach (var value in previous)
-                    {
-                        if (value.Value == null)
-                            key.DeleteValue(value.Key, false);
-                        else
-                            key.SetValue(value.Key, value.Value);
-                    }
-                }
-            }
+            return AddinFixture.WithSettings(settings, () => new UploadManager());
         }
 
         internal static void WaitFor(Func<bool> condition)
