@@ -24,6 +24,19 @@ namespace VelreLia.AddIn.Express.Views
         {
             this.InitializeComponent();
             this.DataContext = ViewModelLocator.FilesPane;
+            // The radio matching the view model's starting setting is checked.
+            switch (MyVM.SecuritySetting)
+            {
+                case SecuritySetting.Disabled:
+                    this.SecurityDisabledRadioButton.IsChecked = true;
+                    break;
+                case SecuritySetting.EncryptionNoAuth:
+                    this.SecurityEncryptionRadioButton.IsChecked = true;
+                    break;
+                case SecuritySetting.EndToEndEncryption:
+                    this.SecuritySMSRadioButton.IsChecked = true;
+                    break;
+            }
         }
 
         /// <summary>

@@ -78,10 +78,13 @@ namespace VelreLia.AddIn.Express.Views
             }
             else
             {
-                // The language is saved to the registry and to the add-in service before the
-                // dialog closes with a true result.
-                WriteRegKey("SelectedUserLanguage", MyVM.SelectedLanguage.Code);
-                ViewModelLocator.AddinModuleService.SelectedUserLanguage = MyVM.SelectedLanguage.Code;
+                // A selected language is saved to the registry and to the add-in service before
+                // the dialog closes with a true result.
+                if (MyVM.SelectedLanguage != null)
+                {
+                    WriteRegKey("SelectedUserLanguage", MyVM.SelectedLanguage.Code);
+                    ViewModelLocator.AddinModuleService.SelectedUserLanguage = MyVM.SelectedLanguage.Code;
+                }
                 this.DialogResult = true;
                 this.Close();
             }

@@ -212,6 +212,7 @@ namespace VelreLia.AddIn.Express.VM
                 return _LoadCommand ?? (_LoadCommand = new RelayCommand<PasswordSettingsModel>((PasswordSettingsModel initialSettings) =>
                 {
                     var mode = (PasswordSendMode)ViewModelLocator.AddinModuleService.PasswordSendMode;
+                    CopyMessage = ViewModelLocator.ResourceService.CopyToClipboard;
                     // The user's own stored language comes before the customer default. An invalid
                     // culture name makes CultureInfo throw.
                     if (!string.IsNullOrEmpty(ViewModelLocator.AddinModuleService.SelectedUserLanguage))

@@ -113,7 +113,17 @@ namespace VelreLia.AddIn.Express.Tests
         public string[] ShowOpenMulti(string filter, string initDir = "", string title = "") => FilesToOpen;
         public string ShowOpen(string filter, string initDir = "", string title = "") => throw new NotSupportedException();
         public string ShowSave(string filter, string initDir = "", string title = "", string fileName = "") => SaveAs;
-        public PasswordSettingsModel ShowPasswordSettingsDialog(PasswordSettingsModel settings, bool cancelable) => new PasswordSettingsModel { Password = Password };
+        public PasswordSettingsDialogVM PasswordDialog { get; private set; }
+
+        /// <summary>
+        /// Loads the dialog's view model with the settings, as DialogPresenter does; the user then types Password.
+        /// </summary>
+        public PasswordSettingsModel ShowPasswordSettingsDialog(PasswordSettingsModel settings, bool cancelable)
+        {
+            PasswordDialog = ViewModelLocator.PasswordSettings;
+            PasswordDialog.LoadCommand.Execute(settings);
+            return new PasswordSettingsModel { Password = Password };
+        }
         public bool ShowRecipientConfirmationDialog(RecipientConfirmationArgs args) => throw new NotSupportedException();
     }
 }

@@ -109,6 +109,9 @@ namespace VelreLia.AddIn.Express.Tests
 
             _addin.Dialogs.SaveAs = Path.Combine(_folder, "saved", "secret.bin");
             Assert.Equal(AttachmentSaveResultStatus.Ok, Download(secretSlot, out text));
+            // The password dialog opened empty, with no error shown.
+            Assert.Equal("", _addin.Dialogs.PasswordDialog.CurrentPassword);
+            Assert.False(_addin.Dialogs.PasswordDialog.ShowErrorMessage);
             foreach (var secret in secrets)
                 Assert.Equal(File.ReadAllBytes(secret), File.ReadAllBytes(Path.Combine(_folder, "saved", Path.GetFileName(secret))));
             Assert.All(_download.Downloads, d => Assert.True(d.Saved));
