@@ -43,7 +43,7 @@ namespace VelreLia.Desktop.Uploader.Tests
                 run.Start();
                 var key = new byte[32];
                 new Random(1).NextBytes(key);
-                var source = File.ReadAllBytes(run.Source(1048576 + 100));
+                var source = File.ReadAllBytes(run.Source(1048576 - 8));
                 var job = new FileItemToUpload(run.Register(run.Source(1))) { Key = key, FileLocation = Directory.GetFiles(run.Folder).Single(f => new FileInfo(f).Length == source.Length) };
                 job.FileSize = source.Length + 16;
                 job.NumberOfParts = DebugHelper.CalcNumberOfChuncks(job.FileSize);

@@ -39,7 +39,8 @@ namespace VelreLia.Desktop.Uploader.Model
 
         /// <summary>
         /// Splits [0, FileSize) into parts numbered from 1. For an encrypted file FileSize already
-        /// counts the 16-byte counter that the last part carries.
+        /// counts the 16-byte counter that the last part carries whole: a part that would end
+        /// inside it ends before it, and the last part may then carry the counter alone.
         /// </summary>
         public void BuildParts()
         {
@@ -47,15 +48,20 @@ namespace VelreLia.Desktop.Uploader.Model
                 FileCtrInitValue = AesCounterMode.GenerateCounter();
 
             UploadFileParts = new List<UploadFilePart>();
-            for (long offset = 0; offset < FileSize; offset += PartSize)
+            for (long offset = 0, end; offset < FileSize; offset = end)
+            {
+                end = Math.Min(offset + PartSize, FileSize);
+                if (IsEncryptionEnabled && FileSize - end > 0 && FileSize - end < 16)
+                    end = FileSize - 16;
                 UploadFileParts.Add(new UploadFilePart
                 {
                     Id = UploadFileParts.Count + 1,
                     FileByteOffset = offset,
-                    FileByteEnd = Math.Min(offset + PartSize, FileSize),
+                    FileByteEnd = end,
                     PartCtrInitValue = IsEncryptionEnabled ? AesCounterMode.PredictCounterValAfterEnc(FileCtrInitValue, offset) : null,
                     UploadFile = this
                 });
+            }
         }
 
         /// <summary>
