@@ -143,6 +143,8 @@ namespace VelreLia.AddIn.Express
                     pendingKeys = helper.AddEncWithAuthRequest(request, key, AskMobileNumbers);
                     if (pendingKeys == null)
                         return false;
+                    // The recipients skipped in the mobile-number dialog leave the mail too.
+                    MailItemHelper.RemoveRecipients(mailItem, addresses.Select(a => a.Address).Except(request.RecipientEmailAddresses).ToList());
                 }
                 var response = helper.AttachmentsSendOp(request);
                 if (response.HasRejectedItems)

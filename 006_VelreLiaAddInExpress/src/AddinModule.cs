@@ -529,6 +529,10 @@ namespace VelreLia.AddIn.Express
                     }
                 }
 
+                // A disabled pane the module puts files into is enabled, so that they are sent;
+                // an enabled one keeps its tracking choice.
+                if (form.Disabled)
+                    form.Disabled = false;
                 form.AddFiles(files.ToDictionary(f => f.Key, f => f.Value));
                 form.ConsumeAttachments = keepInMail ? AttachmentConsumation.DoNotConsume : AttachmentConsumation.Consume;
             }

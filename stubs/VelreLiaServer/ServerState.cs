@@ -49,6 +49,16 @@ namespace VelreLia.StandIn.Server
         public List<UploadSlotItem> Slots = new List<UploadSlotItem>();
     }
 
+    /// <summary>
+    /// The mail with a send's password that the server would send to one recipient.
+    /// </summary>
+    public class PasswordEmail
+    {
+        public string Address;
+        public string Language;
+        public string Password;
+    }
+
     public class ServerState
     {
         public ServerOptions Options => options;
@@ -66,6 +76,10 @@ namespace VelreLia.StandIn.Server
         /// The mails the server was asked to send (POST Email), in order.
         /// </summary>
         public readonly List<EmailSubmissionRequestRecipient> Emails = new List<EmailSubmissionRequestRecipient>();
+        /// <summary>
+        /// The password mails of the sends with SendPassword, one per recipient; nothing leaves the machine.
+        /// </summary>
+        public readonly List<PasswordEmail> PasswordEmails = new List<PasswordEmail>();
 
         public string DataFolder { get; }
 
@@ -184,7 +198,7 @@ namespace VelreLia.StandIn.Server
         /// <summary>
         /// Registers a send: one download slot and a new file id for each file, the file tags echoed.
         /// Addresses and file extensions the server was started to refuse are answered as rejected;
-        /// a rejected file is not registered.
+        /// a rejected file is not registered. With SendPassword each accepted recipient gets a password mail.
         /// </summary>
         public AttachmentsSendOpResponse RegisterSend(AttachmentsSendOpRequest request, string apiUrl)
         {
@@ -209,6 +223,9 @@ namespace VelreLia.StandIn.Server
                     response.Files.Add(meta);
                 }
                 Slots[slot.Id] = slot;
+                if (request.SendPassword)
+                    PasswordEmails.AddRange((request.RecipientEmailAddresses ?? new List<string>()).Except(response.RejectedEmailAddresses)
+                        .Select(a => new PasswordEmail { Address = a, Language = request.PasswordEmailLang, Password = request.Password }));
             }
 
             var downloadSlot = new AttachmentsSendOpRequestDownloadSlot { Id = slot.Id };

@@ -108,13 +108,16 @@ namespace VelreLia.AddIn.Express.Tests
             var password = new PasswordSettingsModel { Password = "Tr0ub4dor&3", SendInSeperateEmail = true, PwEmailLangCode = "en-US" };
             var request = SendHelper.CreateRequest(files, _recipients, "Secret", "DOMAIN\\user", SecuritySetting.EncryptionNoAuth, password, null, 3);
             Assert.Equal(SendHelper.EncScheme, request.EncScheme);
-            Assert.Null(request.Password);
+            Assert.Equal(password.Password, request.Password);
             Assert.Equal(1048576 + 1000 + 16, request.Files[0].FileSize);
             Assert.Equal(2, request.Files[0].NumberOfParts);
             Assert.Equal("secret.bin", request.Files[0].HumanFileName);
 
             var key = SendHelper.DeriveKey(password.Password, request.Salt);
             var encrypted = _helper.QueueUploads(request, _helper.AttachmentsSendOp(request), files, key).Single();
+            // The password goes by e-mail: the server has one mail with it for each recipient.
+            Assert.Equal(_recipients.Select(r => r.Address), _server.State.PasswordEmails.Select(m => m.Address));
+            Assert.All(_server.State.PasswordEmails, m => Assert.Equal(("Tr0ub4dor&3", "en-US"), (m.Password, m.Language)));
             var job = JsonConvert.DeserializeObject<FileItemToUpload>(File.ReadAllText(Path.Combine(_folder, "Inbox", $"{encrypted.Id}.json")));
             Assert.Equal(key, job.Key);
             Assert.Equal(secret, job.FileLocation);
@@ -140,22 +143,34 @@ namespace VelreLia.AddIn.Express.Tests
         public void AFileTagAndAnAddressTheServerRefusesLeaveTheRequestAndOnlyTheAcceptedFileIsQueued()
         {
             using (var server = StandInServer.Start(new ServerOptions { Url = null, ApiKey = Key, ApiSecret = Secret,
-                RejectedAddresses = { "bob@example.org" }, RejectedExtensions = { ".exe" } }))
+                RejectedAddresses = { "bob@example.org", "carl@example.org" }, RejectedExtensions = { ".exe" } }))
             {
                 var helper = new SendHelper(new WebApiClient(server.ApiUrl, Key, Secret), _folder);
                 var files = Files(Source("report.pdf", 2000), Source("setup.exe", 3000));
-                var request = SendHelper.CreateRequest(files, _recipients, "Refused", "DOMAIN\\user", SecuritySetting.Disabled, null, null, null);
+                // RecipientsHelper lower-cases the addresses; the mail holds them as typed.
+                var typed = new[] { "anne@example.net", "Bob@Example.org", "carl@example.org" };
+                var request = SendHelper.CreateRequest(files, typed.Select(a => new RecipientsModel(a.ToLower())).ToList(), "Refused", "DOMAIN\\user", SecuritySetting.Disabled, null, null, null);
                 var response = helper.AttachmentsSendOp(request);
                 Assert.True(response.HasRejectedItems);
 
-                // The mail's own recipients are Outlook's; this one has none left to drop.
+                // The mail's recipients: the two refused ones in a row, one in mixed case.
+                var recipients = new List<Recipient>();
+                foreach (var address in typed)
+                {
+                    var recipient = new Mock<Recipient>();
+                    recipient.Setup(r => r.AddressEntry.Address).Returns(address);
+                    recipient.Setup(r => r.Delete()).Callback(() => recipients.Remove(recipient.Object));
+                    recipients.Add(recipient.Object);
+                }
                 var mail = new Mock<MailItem>();
-                mail.Setup(m => m.Recipients.GetEnumerator()).Returns(new object[0].GetEnumerator());
+                mail.Setup(m => m.Recipients.Count).Returns(() => recipients.Count);
+                mail.Setup(m => m.Recipients[It.IsAny<object>()]).Returns((object i) => recipients[(int)i - 1]);
                 var filesList = files.Values.ToList();
                 var hashList = files.ToDictionary(f => f.Key, f => (object)f.Value);
                 MailItemHelper.FilterContent(request, response, mail.Object, filesList, hashList);
 
                 Assert.Equal(new[] { "anne@example.net" }, request.RecipientEmailAddresses);
+                Assert.Equal(new[] { "anne@example.net" }, recipients.Select(r => r.AddressEntry.Address));
                 Assert.Equal(new[] { "report.pdf" }, request.Files.Select(f => f.HumanFileName));
                 Assert.Equal(new[] { "report.pdf" }, filesList.Select(f => f.FileName));
                 var sent = helper.QueueUploads(request, response, files, null).Single();

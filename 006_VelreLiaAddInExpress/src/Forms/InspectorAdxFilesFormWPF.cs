@@ -172,6 +172,7 @@ namespace VelreLia.AddIn.Express.Forms
 						addin.SelectDms4LegalFiles(inspector);
 						break;
 					case InitialVelreLiaAction.Integration:
+						Disabled = false;
 						AddFiles(addin.ConsumeInitFiles());
 						break;
 					case InitialVelreLiaAction.Convert:

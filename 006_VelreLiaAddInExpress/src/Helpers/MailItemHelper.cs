@@ -1130,6 +1130,24 @@ namespace VelreLia.AddIn.Express.Helpers
         }
 
         /// <summary>
+        /// Removes the mail's recipients whose SMTP address is one of addresses, in any case; from
+        /// the last index down, so that a removal skips no recipient.
+        /// </summary>
+        public static void RemoveRecipients(MailItem mailItem, ICollection<string> addresses)
+        {
+            Recipients recipients = mailItem.Recipients;
+            for (int i = recipients.Count; i >= 1; i--)
+            {
+                Recipient recipient = recipients[i];
+                if (addresses.Contains(GetSmtpEmailAddress(recipient.AddressEntry), StringComparer.OrdinalIgnoreCase))
+                    recipient.Delete();
+                // Only a COM object is released (a test's recipient is not one).
+                if (Marshal.IsComObject(recipient))
+                    Marshal.ReleaseComObject(recipient);
+            }
+        }
+
+        /// <summary>
         /// Removes everything the server rejected, from both the outgoing request and the mail
         /// item. Rejected addresses are dropped from the request and from the mail's recipients;
         /// rejected file tags are dropped from request.Files.
@@ -1145,14 +1163,7 @@ namespace VelreLia.AddIn.Express.Helpers
             {
                 request.RecipientEmailAddresses.Remove(r);
             }
-            foreach (Recipient recipient in mailItem.Recipients)
-            {
-                // Recipients are matched by SMTP address against the rejected list exactly as the
-                // response gives it, so the comparison is case-sensitive.
-                if (response.RejectedEmailAddresses.Contains(GetSmtpEmailAddress(recipient.AddressEntry)))
-                    recipient.Delete();
-                Marshal.ReleaseComObject(recipient);
-            }
+            RemoveRecipients(mailItem, response.RejectedEmailAddresses);
             // The request's files are iterated through a copy, because request.Files is changed
             // inside the loop.
             foreach (var file in new List<AttachmentsSendOpRequestFile>(request.Files))

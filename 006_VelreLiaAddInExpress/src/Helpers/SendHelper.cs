@@ -74,8 +74,9 @@ namespace VelreLia.AddIn.Express.Helpers
         /// <summary>
         /// The request for the files (by their new file tags), the recipients and the pane's values.
         /// A file's name goes in Base64, as the server takes it; an encrypted file's size and parts
-        /// count the counter the upload manager appends. Encryption sends its scheme, protection the
-        /// password; both a new salt, from which and the password an encrypted file's key comes.
+        /// count the counter the upload manager appends. Encryption sends its scheme (and the password
+        /// only for the server to mail it), protection the password; both a new salt, from which and
+        /// the password an encrypted file's key comes.
         /// End-to-end encryption sends the scheme only: its key is new (see AddEncWithAuthRequest).
         /// </summary>
         public static AttachmentsSendOpRequest CreateRequest(IDictionary<Guid, FileModel> files, IList<RecipientsModel> recipients,
@@ -95,7 +96,7 @@ namespace VelreLia.AddIn.Express.Helpers
             };
             if (security == SecuritySetting.EncryptionNoAuth || security == SecuritySetting.PwProtection)
             {
-                request.Password = encrypted ? null : passwordSettings.Password;
+                request.Password = encrypted && !passwordSettings.SendInSeperateEmail ? null : passwordSettings.Password;
                 request.Salt = Guid.NewGuid().ToString("N");
                 request.SendPassword = passwordSettings.SendInSeperateEmail;
                 request.PasswordEmailLang = passwordSettings.PwEmailLangCode;
