@@ -437,19 +437,19 @@ namespace VelreLia.AddIn.Express.VM
             }
         }
 
-        GalaSoft.MvvmLight.Command.RelayCommand _AddDms4LegalFilesCommand;
+        GalaSoft.MvvmLight.Command.RelayCommand<List<FileModel>> _AddDms4LegalFilesCommand;
         /// <summary>
-        /// Show DMS4Legal dialog
+        /// Adds the DMS4Legal files already picked, or without any shows the DMS4Legal dialog
         /// </summary>
-        public RelayCommand AddDms4LegalFilesCommand
+        public RelayCommand<List<FileModel>> AddDms4LegalFilesCommand
         {
             get
             {
                 if (_AddDms4LegalFilesCommand == null)
                 {
-                    _AddDms4LegalFilesCommand = new RelayCommand(() =>
+                    _AddDms4LegalFilesCommand = new RelayCommand<List<FileModel>>((List<FileModel> picked) =>
                     {
-                        List<FileModel> files = ViewModelLocator.AddinModuleService.ShowDmsIntegrationDialog();
+                        List<FileModel> files = picked ?? ViewModelLocator.AddinModuleService.ShowDmsIntegrationDialog();
                         if (files != null)
                         {
                             // The pane is enabled before the files are appended, so
@@ -460,7 +460,7 @@ namespace VelreLia.AddIn.Express.VM
                             _Attachments.AddRange(files.Select(f => new FileVM(f)));
                             RaisePropertyChanged("Attachments");
                         }
-                    }, () =>
+                    }, (picked) =>
                     {
                         return true;
                     });

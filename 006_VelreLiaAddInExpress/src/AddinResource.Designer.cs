@@ -283,6 +283,15 @@ namespace VelreLia.AddIn.Express {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to These files are encrypted end to end: only their recipients hold the key, so they are not downloaded here.
+        /// </summary>
+        internal static string DownloadEndToEnd {
+            get {
+                return ResourceManager.GetString("DownloadEndToEnd", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to These files have been downloaded as often as the sender allows: they can't be downloaded again.
         /// </summary>
         internal static string DownloadMaxed {

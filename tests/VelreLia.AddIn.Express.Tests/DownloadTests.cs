@@ -53,8 +53,12 @@ namespace VelreLia.AddIn.Express.Tests
             var files = sources.ToDictionary(p => Guid.NewGuid(), p => new FileModel { FileLocation = p, FileName = Path.GetFileName(p) });
             var request = SendHelper.CreateRequest(files, new List<RecipientsModel> { new RecipientsModel("anne@example.net") }, "Files", "DOMAIN\\user",
                 security, new PasswordSettingsModel { Password = Password }, null, maxDownloads);
+            // End to end: a new key, and a mobile number for the recipient, who has no public key.
+            var key = security == SecuritySetting.EndToEndEncryption ? SendHelper.NewFileKey() : null;
+            if (key != null)
+                helper.AddEncWithAuthRequest(request, key, addresses => addresses.ToDictionary(a => a, a => "+41 79 123 45 67"));
             var response = helper.AttachmentsSendOp(request);
-            var key = security == SecuritySetting.EncryptionNoAuth ? SendHelper.DeriveKey(Password, request.Salt) : null;
+            key = security == SecuritySetting.EncryptionNoAuth ? SendHelper.DeriveKey(Password, request.Salt) : key;
             _sent.AddRange(helper.QueueUploads(request, response, files, key));
             return DownloadHelper.GetSlotId("<html><body>" + string.Format(AddinResource.DownloadLinkText, response.DownloadSlots.First().SlotURL) + "</body></html>");
         }
@@ -102,7 +106,8 @@ namespace VelreLia.AddIn.Express.Tests
             var secretSlot = Send(SecuritySetting.EncryptionNoAuth, null, secrets);
             Upload();
 
-            _addin.Dialogs.SaveAs = Path.Combine(_folder, "saved", "copy.txt");
+            // Saved over a longer file already there.
+            _addin.Dialogs.SaveAs = Source(Path.Combine("saved", "copy.txt"), 5000);
             Assert.Equal(AttachmentSaveResultStatus.Ok, Download(plainSlot, out var text));
             Assert.Equal(File.ReadAllBytes(plain), File.ReadAllBytes(_addin.Dialogs.SaveAs));
             Assert.Equal("Download 'copy.txt' completed.", text);
@@ -117,6 +122,18 @@ namespace VelreLia.AddIn.Express.Tests
             Assert.All(_download.Downloads, d => Assert.True(d.Saved));
             Assert.Equal("Download files completed.", text);
             Assert.Empty(_addin.Dialogs.Messages);
+        }
+
+        [Fact]
+        public void AnEndToEndSendIsNotDownloadedAndTheUserIsTold()
+        {
+            var slotId = Send(SecuritySetting.EndToEndEncryption, null, Source("contract.pdf", 2000));
+            Upload();
+            _addin.Dialogs.SaveAs = Path.Combine(_folder, "saved", "contract.pdf");
+
+            Assert.Equal(AttachmentSaveResultStatus.Failed, Download(slotId, out _));
+            Assert.Equal(AddinResource.DownloadEndToEnd, _addin.Dialogs.Messages.Single());
+            Assert.False(File.Exists(_addin.Dialogs.SaveAs));
         }
 
         [Fact]

@@ -465,9 +465,7 @@ namespace VelreLia.Shared.Net
             var progress = new FileTransferProgress(totalBytes, 0);
             try
             {
-                // OpenWrite does not truncate. If an existing longer file is overwritten, it keeps
-                // its old trailing bytes.
-                using (var fileStream = System.IO.File.OpenWrite(fileName))
+                using (var fileStream = System.IO.File.Create(fileName))
                 using (var webStream = await response.Content.ReadAsStreamAsync())
                 {
                     var buffer = new byte[32 * 1024];

@@ -284,7 +284,8 @@ namespace VelreLia.AddIn.Express.Forms
 				}
 				finally
 				{
-					if (currentItem != null) Marshal.ReleaseComObject(currentItem);
+					// The mail item returned stays with the caller.
+					if (currentItem != null && !(currentItem is MailItem)) Marshal.ReleaseComObject(currentItem);
 				}
 			}
 			return null;
