@@ -65,9 +65,9 @@ namespace VelreLia.Crypto {
       return RSAEncrypt(n, e, hexbytes);
     }
 
-    public static byte[] RSADecryptHex(byte[] n, byte[] e, byte[] bytes) {
-      RSAEncrypt(n, e, bytes);
-      return HexStringToByteArray(Encoding.ASCII.GetString(bytes));
+    public static byte[] RSADecryptHex(RSAParameters par, byte[] bytes) {
+      byte[] hexbytes = RSADecrypt(par, bytes);
+      return HexStringToByteArray(Encoding.ASCII.GetString(hexbytes));
     }
 
   }

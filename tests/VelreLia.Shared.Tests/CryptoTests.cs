@@ -44,6 +44,9 @@ namespace VelreLia.Shared.Tests
             byte[] encrypted = CryptoUtil.RSAEncrypt(privateKey.Modulus, privateKey.Exponent, secret);
 
             Assert.Equal(secret, CryptoUtil.RSADecrypt(privateKey, encrypted));
+            // The hex form decrypts back to the same bytes.
+            byte[] encryptedHex = CryptoUtil.RSAEncryptHex(privateKey.Modulus, privateKey.Exponent, secret);
+            Assert.Equal(secret, CryptoUtil.RSADecryptHex(privateKey, encryptedHex));
         }
     }
 }
