@@ -28,6 +28,7 @@ namespace VelreLia.Desktop.Uploader
         private bool ForceQuit { get; set; }
 
         private Exception lastException = new Exception();
+        private readonly object lastExceptionLock = new object();
 
         public UploaderForm() {
             InitializeComponent();
@@ -134,7 +135,7 @@ namespace VelreLia.Desktop.Uploader
         }
 
         void manager_ExceptionThrown(object sender, ExceptionThrownEventArgs e) {
-            lock (lastException) {
+            lock (lastExceptionLock) {
                 // A repeat exception with the same stack trace as the previous one is not logged
                 // again.
                 if (lastException == null || !e.Exception.StackTrace.Equals(lastException.StackTrace)) {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using VelreLia.Crypto;
@@ -32,6 +33,19 @@ namespace VelreLia.Desktop.Uploader.Tests
                     Assert.Equal(File.ReadAllBytes(job.FileLocation), run.Server.State.ReadFile(job.Id));
                     Assert.Empty(Directory.GetFiles(run.Processing));
                 }
+
+                // A refused token request ends neither the scan's caller nor the pipe server.
+                var secret = run.Manager.ClientKey;
+                var refused = new ManualResetEventSlim();
+                run.Manager.ExceptionThrown += (s, e) => refused.Set();
+                run.Manager.ClientKey = "wrong";
+                run.Signal();
+                Assert.True(refused.Wait(30000));
+                run.Manager.ClientKey = secret;
+                var next = run.Register(run.Source(10));
+                run.Queue(next);
+                run.Signal();
+                UploaderRun.WaitFor(() => run.Status(next.Id) == "Completed");
             }
         }
 
@@ -106,6 +120,24 @@ namespace VelreLia.Desktop.Uploader.Tests
                 run.Start();
 
                 UploaderRun.WaitFor(() => run.Server.State.ReadFile(job.Id) != null);
+                Assert.Equal(File.ReadAllBytes(job.FileLocation), run.Server.State.ReadFile(job.Id));
+            }
+        }
+
+        [Fact]
+        public void APartThatFailsAllItsAttemptsIsSentAgainAndTheFileIsComplete()
+        {
+            using (var run = new UploaderRun())
+            {
+                run.Start();
+                var job = run.Register(run.Source(2500000));
+                // The server can't store part 1 while a folder stands in its place.
+                var blocker = Directory.CreateDirectory(Path.Combine(run.Server.State.DataFolder, $"{job.Id}.part1")).FullName;
+                run.Manager.ExceptionThrown += (s, e) => { if (e.Exception.Message.StartsWith("Part 1 ") && Directory.Exists(blocker)) Directory.Delete(blocker); };
+                run.Queue(job);
+                run.Manager.LoadInbox();
+
+                UploaderRun.WaitFor(() => run.Status(job.Id) == "Completed");
                 Assert.Equal(File.ReadAllBytes(job.FileLocation), run.Server.State.ReadFile(job.Id));
             }
         }

@@ -63,7 +63,8 @@ namespace VelreLia.Desktop.Uploader.Helpers
                 fileRequest.FileLocation = fullFilePath;
             }
 
-            WriteToUploaderInbox(response.Files);
+            if (!WriteToUploaderInbox(response.Files))
+                throw new IOException("The files could not be queued in the uploader's inbox.");
             Process.Start(response.DownloadSlots.First().SlotURL);
         }
 

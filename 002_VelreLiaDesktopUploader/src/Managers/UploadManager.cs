@@ -198,11 +198,11 @@ namespace VelreLia.Desktop.Uploader.Managers
         /// </summary>
         public void LoadInbox()
         {
-            lock (LockObj)
-                UpdateBearerToken();
-
             try
             {
+                lock (LockObj)
+                    UpdateBearerToken();
+
                 var fileNames = Directory.GetFiles(InboxPath);
 
                 // Collects the source paths for the started event, one slot per inbox entry.
@@ -225,6 +225,8 @@ namespace VelreLia.Desktop.Uploader.Managers
                             catch (Exception e)
                             {
                                 EventLog?.WriteEntry("Error writing initial progress file: " + Path.Combine(ProcessPath, $"{uploadFile.Id}.json") + "\n" + e.Message + "\n" + e.StackTrace, EventLogEntryType.Error);
+                                // The job stays in the inbox for the next scan.
+                                continue;
                             }
 
                     EnqueueFileForUpload(uploadFile);
