@@ -142,13 +142,13 @@ namespace VelreLia.AddIn.Express.VM
         }
 
         /// <summary>
-        /// configDays 0 means no configured limit, so the window end is used. Otherwise the earlier
+        /// configDays 0 (or no IAddinModuleService registration) means no configured limit, so the window end is used. Otherwise the earlier
         /// of begin+configDays and endTime wins. Example: with a 3-day window, configDays 5 gives
         /// endTime and configDays 2 gives begin+2 days.
         /// </summary>
         private DateTime GetExpiryValue(DateTime beginTime, DateTime endTime)
         {
-            var configDays = ViewModelLocator.AddinModuleService.LimitAccessDays;
+            var configDays = SimpleIoc.Default.IsRegistered<IAddinModuleService>() ? ViewModelLocator.AddinModuleService.LimitAccessDays : 0;
             if ((configDays == 0) || beginTime.AddDays(configDays) > endTime)
             {
                 return endTime;
@@ -217,7 +217,7 @@ namespace VelreLia.AddIn.Express.VM
                 }
                 else
                 {
-                    TrackThisMessage = ViewModelLocator.AddinModuleService.TrackMessages;
+                    TrackThisMessage = !SimpleIoc.Default.IsRegistered<IAddinModuleService>() || ViewModelLocator.AddinModuleService.TrackMessages;
                 }
 
                 RaisePropertyChanged("Attachments");
@@ -401,11 +401,11 @@ namespace VelreLia.AddIn.Express.VM
                         if (files != null && files.Length > 0)
                         {
                             // The size check runs only for setting 2, and it sums the files
-                            // already attached. The newly picked files are added only after it
-                            // passes or the user agrees.
+                            // already attached and the newly picked ones. These are added only
+                            // after it passes or the user agrees.
                             if (ViewModelLocator.AddinModuleService.ReAddAttachmentsAfterSent == 2)
                             {
-                                if (!CheckForSizeLimits())
+                                if (!CheckForSizeLimits(files))
                                     return;
                             }
 
@@ -421,9 +421,8 @@ namespace VelreLia.AddIn.Express.VM
 
                             RaisePropertyChanged("Attachments");
 
-                            // New rows start unselected, so this enables the pane only if an
-                            // earlier row is still selected.
-                            if (_Attachments.Any(a => a.IsSelected))
+                            // Picked files enable a disabled pane.
+                            if (!IsEnabled)
                             {
                                 IsEnabled = true;
                             }
@@ -486,16 +485,17 @@ namespace VelreLia.AddIn.Express.VM
         }
 
         /// <summary>
-        /// Sums whole kilobytes per file, truncating each one, so 1500 bytes counts as 1 KB.
-        /// FileInfo.Length throws FileNotFoundException if an attached path no longer exists.
+        /// Sums whole kilobytes per file, attached or picked (a picked file already attached counts
+        /// once), truncating each one, so 1500 bytes counts as 1 KB. FileInfo.Length throws
+        /// FileNotFoundException if an attached path no longer exists.
         /// Returns true when the selection may proceed.
         /// </summary>
-        bool CheckForSizeLimits()
+        bool CheckForSizeLimits(string[] files)
         {
             int intSize = 0;
-            foreach (FileVM att in _Attachments)
+            foreach (string location in _Attachments.Select(a => a.FileLocation).Union(files))
             {
-                var fileInfo = new FileInfo(att.FileLocation);
+                var fileInfo = new FileInfo(location);
                 var lengthByte = fileInfo.Length;
                 var intKb = lengthByte / 1024;
                 intSize += (int)intKb;
@@ -524,7 +524,7 @@ namespace VelreLia.AddIn.Express.VM
                             strMsg = String.Format(ViewModelLocator.ResourceService.ReAddBlockedText, CalcHumanFileSize(intBytes), ViewModelLocator.AddinModuleService.ReAddAttachmentsBlockMessage);
                         }
 
-                        ViewModelLocator.DialogService.ShowMessage(String.Format(strMsg, CalcHumanFileSize(intBytes)), true, ViewModelLocator.ResourceService.ReAddOverSizeTitle);
+                        ViewModelLocator.DialogService.ShowMessage(strMsg, true, ViewModelLocator.ResourceService.ReAddOverSizeTitle);
 
                         return false;
                     }

@@ -127,7 +127,11 @@ namespace VelreLia.AddIn.Express.VM
                     // lists raises no per-item events.
                     UpdatePropertyChangedListeners(Recipients, true);
                     UpdatePropertyChangedListeners(Files, true);
+                    _SelectAllRecipients = Recipients.All(r => r.IsSelected);
+                    _SelectAllFiles = Files.All(r => r.IsSelected);
 
+                    RaisePropertyChanged("SelectAllRecipients");
+                    RaisePropertyChanged("SelectAllFiles");
                     RaisePropertyChanged("Recipients");
                     RaisePropertyChanged("Files");
                     RaisePropertyChanged("EnableOK");

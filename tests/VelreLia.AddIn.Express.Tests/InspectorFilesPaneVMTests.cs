@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using GalaSoft.MvvmLight.Ioc;
 using VelreLia.AddIn.Express.VM;
 using Xunit;
 
@@ -22,6 +23,7 @@ namespace VelreLia.AddIn.Express.Tests
             _fixture.Module.LimitAccessMaxDownloads = 7;
             _fixture.Module.MailboxMaxSize = 4;
             _fixture.Module.ReAddAttachmentsBlock = false;
+            _fixture.Module.ReAddAttachmentsBlockMessage = string.Empty;
         }
 
         public void Dispose() => Directory.Delete(_folder, true);
@@ -74,10 +76,12 @@ namespace VelreLia.AddIn.Express.Tests
             string a = NewFile("a.txt", 1), b = NewFile("b.txt", 1);
             _fixture.Dialogs.FilesToOpen = new[] { a, b, a };
             var vm = ViewModelLocator.FilesPane;
+            vm.IsEnabled = false;
 
             vm.SelectFilesCommand.Execute(null);
             vm.SelectFilesCommand.Execute(null);
             Assert.Equal(new[] { a, b }, vm.Attachments.Select(f => f.FileLocation));
+            Assert.True(vm.IsEnabled);
 
             vm.RemoveSelectedAttachmentsCommand.Execute(null);
             Assert.Single(_fixture.Dialogs.Messages);
@@ -92,18 +96,27 @@ namespace VelreLia.AddIn.Express.Tests
         public void FilesOverMailboxMaxSizeAreRefusedWhenBlockedAndOtherwiseAsked()
         {
             var vm = ViewModelLocator.FilesPane;
-            vm.AddAttachment(new FileVM(NewFile("big.bin", 5)));
-            _fixture.Dialogs.FilesToOpen = new[] { NewFile("small.txt", 1) };
-
+            string big = NewFile("big.bin", 5);
             _fixture.Module.ReAddAttachmentsBlock = true;
+            _fixture.Module.ReAddAttachmentsBlockMessage = "Ask {IT}";
+
+            // The picked files count too, and the configured message is shown as it is.
+            _fixture.Dialogs.FilesToOpen = new[] { big };
             vm.SelectFilesCommand.Execute(null);
-            Assert.Equal(string.Format(AddinResource.ReAddBlockedText, "5 KB", string.Empty), _fixture.Dialogs.Messages.Single());
+            Assert.Equal(string.Format(AddinResource.ReAddBlockedText, "5 KB", "Ask {IT}"), _fixture.Dialogs.Messages.Single());
+            Assert.Empty(vm.Attachments);
+
+            vm.AddAttachment(new FileVM(big));
+            _fixture.Dialogs.FilesToOpen = new[] { NewFile("small.txt", 1) };
+            _fixture.Module.ReAddAttachmentsBlockMessage = string.Empty;
+            vm.SelectFilesCommand.Execute(null);
+            Assert.Equal(string.Format(AddinResource.ReAddBlockedText, "6 KB", string.Empty), _fixture.Dialogs.Messages.Last());
             Assert.Single(vm.Attachments);
 
             _fixture.Module.ReAddAttachmentsBlock = false;
             _fixture.Dialogs.Answer = false;
             vm.SelectFilesCommand.Execute(null);
-            Assert.Equal(string.Format(AddinResource.ReAddOverSizeText, "5 KB"), _fixture.Dialogs.Questions.Single());
+            Assert.Equal(string.Format(AddinResource.ReAddOverSizeText, "6 KB"), _fixture.Dialogs.Questions.Single());
             Assert.Single(vm.Attachments);
 
             _fixture.Dialogs.Answer = true;
@@ -114,6 +127,22 @@ namespace VelreLia.AddIn.Express.Tests
             _fixture.Module.MailboxMaxSize = 100;
             vm.SelectFilesCommand.Execute(null);
             Assert.Equal(2, _fixture.Dialogs.Questions.Count);
+        }
+
+        [Fact]
+        public void WithoutTheModuleServiceThePaneTakesItsDefaults()
+        {
+            SimpleIoc.Default.Unregister<IAddinModuleService>();
+            try
+            {
+                var vm = new InspectorFilesPaneVM();
+                Assert.True(vm.IsEnabled);
+                Assert.True(vm.TrackThisMessage);
+            }
+            finally
+            {
+                SimpleIoc.Default.Register<IAddinModuleService>(() => _fixture.Module);
+            }
         }
     }
 }
