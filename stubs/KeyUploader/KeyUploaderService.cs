@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Pipes;
 using System.Threading;
 using Newtonsoft.Json;
 using VelreLia.Shared.IO.Pipes;
@@ -52,26 +51,11 @@ namespace VelreLia.StandIn.KeyUploader
         }
 
         /// <summary>
-        /// Stops the pipe server. Its loop waits for a client before it looks again, so a client
-        /// without a message connects until it has stopped.
+        /// Stops the pipe server.
         /// </summary>
         public void Dispose()
         {
-            var stopped = new Thread(_server.Stop);
-            stopped.Start();
-            while (!stopped.Join(100))
-            {
-                using (var client = new NamedPipeClientStream(".", _server.PipeName, PipeDirection.Out))
-                {
-                    try
-                    {
-                        client.Connect(100);
-                    }
-                    catch (TimeoutException)
-                    {
-                    }
-                }
-            }
+            _server.Stop();
         }
     }
 

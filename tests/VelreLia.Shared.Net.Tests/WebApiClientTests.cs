@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Threading;
 using VelreLia.Shared.Net.ModelAPI;
 using Newtonsoft.Json;
 using Xunit;
@@ -46,6 +48,30 @@ namespace VelreLia.Shared.Net.Tests
             Assert.Equal("en", languages.UserLanguage);
         }
 
+        private class BlockedContext : SynchronizationContext
+        {
+            // As on a UI thread that waits for the call: what is posted to it never runs.
+            public override void Post(SendOrPostCallback d, object state)
+            {
+            }
+        }
+
+        [Fact]
+        public void SendRequestReturnsOnAThreadWhoseSynchronizationContextWaitsForIt()
+        {
+            SupportedLangsResponse languages = null;
+            var caller = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new BlockedContext());
+#pragma warning disable 618
+                languages = fx.Client().SendRequest<SupportedLangsResponse>("AttachmentsSendOp", HttpMethod.Get);
+#pragma warning restore 618
+            }) { IsBackground = true };
+            caller.Start();
+            Assert.True(caller.Join(10000));
+            Assert.Equal("en", languages.UserLanguage);
+        }
+
         [Fact]
         public void ASendRejectsTheRefusedAddressAndFileTag()
         {
@@ -70,6 +96,8 @@ namespace VelreLia.Shared.Net.Tests
             var before = JsonConvert.DeserializeObject<DownloadSlotResponse>(new WebClient().DownloadString(new Uri(new Uri(fx.Server.Url), $"api/DownloadSlots/{slotId}")));
             var file = before.CloudFiles.Single();
             Assert.Equal("report.txt", file.FileName);
+            // The file's id is the last one in its link.
+            Assert.Equal(file.FileId, new DownloadSlotResponseItem { DownloadUrl = file.DownloadUrl }.FileId);
             Assert.Equal(0, file.AccessEventsCount);
             Assert.True(before.Downloadable);
 

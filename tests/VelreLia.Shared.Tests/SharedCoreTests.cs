@@ -145,6 +145,9 @@ namespace VelreLia.Shared.Tests
 
             Assert.True(arrived.Wait(5000));
             Assert.Equal("0x01", received);
+            // Once the loop waits for the next client, Stop ends the wait.
+            Thread.Sleep(1000);
+            Assert.True(System.Threading.Tasks.Task.Run(server.Stop).Wait(10000));
         }
 
         [Fact]

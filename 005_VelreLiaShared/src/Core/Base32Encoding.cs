@@ -66,6 +66,10 @@ namespace VelreLia.Shared.Core
 				 // all UPPERCASE chars
 				 str = str.ToUpper();
 
+				 // Fewer than two characters hold no whole byte.
+				 if (numBytes == 0)
+						return bytes;
+
 				 // A two-character input fills its single byte directly.
 				 if (str.Length < 3)
 				 {

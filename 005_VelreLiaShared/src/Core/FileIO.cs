@@ -66,8 +66,7 @@ namespace VelreLia.Shared.Core
         {
             DirectoryInfo di = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache));
             FileAttributes attributes = di.Attributes;
-            // The folder's original attributes are saved but never put back, so the cache folder
-            // stays Normal afterwards.
+            // The folder's original attributes are put back at the end.
             di.Attributes = FileAttributes.Normal;
 
             try
@@ -104,6 +103,10 @@ namespace VelreLia.Shared.Core
             }
             catch
             {
+            }
+            finally
+            {
+                di.Attributes = attributes;
             }
         }
 

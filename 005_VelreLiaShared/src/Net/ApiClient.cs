@@ -55,7 +55,7 @@ namespace VelreLia.Shared.Net
             {
                 response = JsonConvert.DeserializeObject<AttachmentsSendOpResponse>(responseJson);
             }
-            catch (ArgumentException)
+            catch (JsonException)
             {
                 return null;
             }
@@ -79,7 +79,7 @@ namespace VelreLia.Shared.Net
             {
                 response = JsonConvert.DeserializeObject<UploadRegistrationResponse>(responseJson);
             }
-            catch (ArgumentException)
+            catch (JsonException)
             {
                 return null;
             }
@@ -103,7 +103,7 @@ namespace VelreLia.Shared.Net
             {
                 response = JsonConvert.DeserializeObject<UploadSubmissionsResponse>(responseJson);
             }
-            catch (ArgumentException)
+            catch (JsonException)
             {
                 return null;
             }
@@ -143,6 +143,7 @@ namespace VelreLia.Shared.Net
             var result = _httpClient.SendAsync(request).Result;
             if (!result.IsSuccessStatusCode)
             {
+                result.Dispose();
                 return null;
             }
 
@@ -162,6 +163,7 @@ namespace VelreLia.Shared.Net
             var result = _httpClient.SendAsync(request).Result;
             if (!result.IsSuccessStatusCode)
             {
+                result.Dispose();
                 return null;
             }
 

@@ -174,15 +174,13 @@ namespace VelreLia.Shared.Net
 
         #region API Methods
 
-        public Task<ClientConnectionResult> GetServerInfo()
+        public async Task<ClientConnectionResult> GetServerInfo()
         {
             try
             {
-                // The catch only covers synchronous exceptions. Failures inside the returned task
-                // are not rewrapped as ServiceUnavailable.
-                return InvokeApi<ClientConnectionResult>("ClientConnection", HttpMethod.Get);
+                return await InvokeApi<ClientConnectionResult>("ClientConnection", HttpMethod.Get);
             }
-            catch
+            catch (HttpRequestException)
             {
                 throw new WebApiClientException("Could not connect to the server", HttpStatusCode.ServiceUnavailable);
             }
@@ -301,8 +299,9 @@ namespace VelreLia.Shared.Net
             try
             {
                 // All errors, including licence and authentication errors, are swallowed and
-                // become default(T), such as null or false.
-                return InvokeApi<T>(requestPath, httpMethod, requestJson).Result;
+                // become default(T), such as null or false. The call runs on the thread pool, so
+                // its awaits never wait for a caller's synchronization context that is blocked here.
+                return Task.Run(() => InvokeApi<T>(requestPath, httpMethod, requestJson)).Result;
             }
             catch { }
             return default(T);
@@ -458,6 +457,8 @@ namespace VelreLia.Shared.Net
             // ResponseHeadersRead starts streaming before the body is buffered, so large files are
             // not held in memory.
             var response = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            if (!response.IsSuccessStatusCode)
+                response.Dispose();
             response.EnsureSuccessStatusCode();
             // A missing Content-Length gives 0, and progress then reports 0.
             long totalBytes = response.Content.Headers.ContentLength.GetValueOrDefault();

@@ -61,17 +61,29 @@ namespace VelreLia.Shared.IO.Pipes
         public void Stop()
         {
             this.IsRunning = false;
+            // A client without a message ends the loop's wait for a connection.
+            using (var client = new System.IO.Pipes.NamedPipeClientStream(".", PipeName, System.IO.Pipes.PipeDirection.Out))
+            {
+                try
+                {
+                    client.Connect(1000);
+                }
+                catch (TimeoutException)
+                {
+                }
+            }
             // Blocks until ServerLoop has left its loop and set the handle.
             terminateHandle.WaitOne();
         }
 
         private void ProcessNextClient()
         {
+            System.IO.Pipes.NamedPipeServerStream pipeServer = null;
             try
             {
                 // MaxInstances caps how many server streams with this name may exist at once; a
                 // new stream is created while earlier clients are still being served.
-                var pipeServer = new System.IO.Pipes.NamedPipeServerStream(PipeName, System.IO.Pipes.PipeDirection.InOut, MaxInstances);
+                pipeServer = new System.IO.Pipes.NamedPipeServerStream(PipeName, System.IO.Pipes.PipeDirection.InOut, MaxInstances);
                 pipeServer.WaitForConnection();
                 var thread = new Thread(new ParameterizedThreadStart(this.ProcessClientThread));
                 // Each client runs on its own thread, which takes over the stream and disposes it.
@@ -79,6 +91,7 @@ namespace VelreLia.Shared.IO.Pipes
             }
             catch (Exception)
             {
+                pipeServer?.Dispose();
             }
         }
 

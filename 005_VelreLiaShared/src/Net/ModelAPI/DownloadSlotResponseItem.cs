@@ -29,11 +29,10 @@ namespace VelreLia.Shared.Net.ModelAPI
                 {
                     //https://.../Sends/27310F41-34D5-4EF8-9EE5-7BCEF3E0F963/Files/A7237085-846B-4230-B514-1CE6CD86E45E
 
-                    const string pattern = @"https?://([^/]+/)+?([0-9A-F]{8}[-]?([0-9A-F]{4}[-]?){3}[0-9A-F]{12})/";
+                    const string pattern = @"https?://([^/]+/)+([0-9A-F]{8}[-]?([0-9A-F]{4}[-]?){3}[0-9A-F]{12})(/|$)";
 
-                    // Captures the first GUID segment that is followed by a slash, dashes
-                    // optional, case ignored. In the example above that is the GUID after Sends,
-                    // since the last GUID has no slash after it.
+                    // Captures the last GUID segment, followed by a slash or the end, dashes
+                    // optional, case ignored. In the example above that is the GUID after Files.
                     var match = Regex.Match(_downloadUrl, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
                     Guid fileId;
                     if (match.Success && Guid.TryParse(match.Groups[2].Value, out fileId))
