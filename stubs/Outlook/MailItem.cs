@@ -52,6 +52,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         string DisplayName { get; set; }
         int Index { get; }
+        int Position { get; }
         PropertyAccessor PropertyAccessor { get; }
         int Size { get; }
         OlAttachmentType Type { get; }

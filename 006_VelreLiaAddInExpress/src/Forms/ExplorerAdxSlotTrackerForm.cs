@@ -73,6 +73,7 @@ namespace VelreLia.AddIn.Express.Forms
 			wc.Encoding = Encoding.UTF8;
 			wc.DownloadStringCompleted += (sender, e) =>
 			{
+				wc.Dispose();
 				DownloadSlotResponse response;
 				try
 				{
@@ -80,10 +81,8 @@ namespace VelreLia.AddIn.Express.Forms
 				}
 				catch (Exception exception)
 				{
-					_sentTime = null;
-					_recievedDict = null;
-					_readDict = null;
-					return;
+					// Without the server's answer only the mail's own data is shown.
+					response = null;
 				}
 				this.UpdateControl(() =>
 				{
@@ -104,7 +103,7 @@ namespace VelreLia.AddIn.Express.Forms
 						string recipents = _recievedDict.Aggregate("", (s, p) => $"{s}{p.Key} - {p.Value}\n");
 						toolTip.SetToolTip(receivedLabel, recipents);
 					}
-					else if (response.LastWebAccess != null)
+					else if (response?.LastWebAccess != null)
 					{
 						receivedLabel.Enabled = true;
 						toolTip.SetToolTip(receivedLabel, response.LastWebAccess.Value.ToLocalTime().ToString(CultureInfo.InvariantCulture));
@@ -116,19 +115,19 @@ namespace VelreLia.AddIn.Express.Forms
 						string recipents = _readDict.Aggregate("", (s, p) => $"{s}{p.Key} - {p.Value}\n");
 						toolTip.SetToolTip(mailOpenedLabel, recipents);
 					}
-					else if (response.LastWebAccess != null)
+					else if (response?.LastWebAccess != null)
 					{
 						mailOpenedLabel.Enabled = true;
 						toolTip.SetToolTip(mailOpenedLabel, response.LastWebAccess.Value.ToLocalTime().ToString(CultureInfo.InvariantCulture));
 					}
 
-					if (response.LastWebAccess != null)
+					if (response?.LastWebAccess != null)
 					{
 						linkOpenedLabel.Enabled = true;
 						toolTip.SetToolTip(linkOpenedLabel, response.LastWebAccess.Value.ToLocalTime().ToString(CultureInfo.InvariantCulture));
 					}
 
-					if (response.CloudFiles.Any(f => f.AccessEventsCount > 0))
+					if (response != null && response.CloudFiles.Any(f => f.AccessEventsCount > 0))
 					{
 						filesDownloadedLabel.Enabled = true;
 						// Produces one line per access event for each file with events, as
@@ -150,7 +149,7 @@ namespace VelreLia.AddIn.Express.Forms
 			}
 			catch
 			{
-				// ignored
+				wc.Dispose();
 			}
 		}
 

@@ -202,7 +202,7 @@ namespace VelreLia.AddIn.Express.Forms
 					attachments = mailItem.Attachments;
 					// The pane is shown when catchable attachments exist. Grabbing runs only while
 					// the pane holds no files, so the same attachments aren't added twice.
-					var attachementsCount = mailItem.Attachments.CountCatchableAttachments(mailItem.HTMLBody);
+					var attachementsCount = attachments.CountCatchableAttachments(mailItem.HTMLBody);
 					if (attachementsCount.catchable > 0) Show();
 					if(SelectedFiles.Count == 0)
 						(AddinModule as AddinModule)?.ActOnGrabAttachments(attachementsCount.uncatchable, mailItem, inspector, autoAddIfLarge: true, autoHideThreshold: false);
@@ -232,7 +232,8 @@ namespace VelreLia.AddIn.Express.Forms
 
 			SetMailTracking();
 			// The link expiry is fetched only after a successful connection. The result is applied
-			// on the UI thread because the continuation runs off it.
+			// on the UI thread because the continuation runs off it; a failed request leaves the
+			// pane's default expiry.
 			if (!(AddinModule as AddinModule).FailedToConnect) {
 				(AddinModule as AddinModule).ApiClient.GetLinkExpirationTimeSpan().ContinueWith((t) =>
 				{
@@ -240,7 +241,7 @@ namespace VelreLia.AddIn.Express.Forms
 					{
 						MyVM.UpdateDateTime(t.Result);
 					});
-				});
+				}, System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion);
 			}
 		}
 

@@ -77,9 +77,8 @@ namespace VelreLia.AddIn.Express.Helpers
                     TrySetProperty(sAcs, MAPIHelper.SchemaName(PropTags.PR_SENDER_ADDRTYPE_W),
                         account.AccountType == OlAccountType.olExchange ? "EX" : "SMTP", eventLog);
                 }
-                // The user properties are copied with their defaults, which clear the
-                // destination's user properties first, so the property added here is removed
-                // unless the source also holds it.
+                // The new item's user properties are not cleared before the copy, so the property
+                // added here stays.
                 sendItem.AddAfasProperty(eventLog);
                 CopyAlureProperties(mailItem, sendItem, eventLog);
                 CopyDMS4LProperties(mailItem, sendItem, eventLog);
@@ -87,7 +86,7 @@ namespace VelreLia.AddIn.Express.Helpers
                 // Copies through reflection every readable and writable property of the MailItem
                 // type, its interfaces and base types; a failure on one property is ignored.
                 CopyObjectProperties(mailItem, sendItem, typeof(MailItem));
-                CopyUserProperties(mailItem, sendItem, eventLog: eventLog);
+                CopyUserProperties(mailItem, sendItem, cleanBefore: false, eventLog: eventLog);
                 CopyRecipients(mailItem, sendItem, eventLog: eventLog);
                 // The files the add-in sent are appended as attachments after the source's own
                 // attachments have been copied.
@@ -568,7 +567,7 @@ namespace VelreLia.AddIn.Express.Helpers
                         // copying its properties fails.
                         try
                         {
-                            dA = da.Add(filePath, sA.Type, sA.Index, sA.DisplayName);
+                            dA = da.Add(filePath, sA.Type, sA.Position, sA.DisplayName);
                             psa = sA.PropertyAccessor;
                             pda = dA.PropertyAccessor;
                             object ch = psa.GetProperty(MAPIHelper.SchemaName(PropTags.PR_ATTACHMENT_HIDDEN));
@@ -737,9 +736,10 @@ namespace VelreLia.AddIn.Express.Helpers
                             {
                                 total += attachment.Size;
                             }
-                            // The attachment is released here and again in the finally block, so
-                            // the same reference is released twice.
+                            // The attachment is released here, and the finally block releases it
+                            // only when this line was not reached.
                             Marshal.ReleaseComObject(attachment);
+                            attachment = null;
                         }
 
                     }
@@ -777,9 +777,10 @@ namespace VelreLia.AddIn.Express.Helpers
         /// </summary>
         private static long TryGetAttachSize(Attachment attachment)
         {
+            string tempFile = null;
             try
             {
-                string tempFile = Path.GetTempFileName();
+                tempFile = Path.GetTempFileName();
                 attachment.SaveAsFile(tempFile);
                 FileInfo fileInfo = new FileInfo(tempFile);
                 return fileInfo.Length;
@@ -787,6 +788,11 @@ namespace VelreLia.AddIn.Express.Helpers
             catch
             {
                 return 1;
+            }
+            finally
+            {
+                if (tempFile != null)
+                    File.Delete(tempFile);
             }
         }
 

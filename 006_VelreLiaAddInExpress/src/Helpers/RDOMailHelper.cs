@@ -23,15 +23,20 @@ namespace VelreLia.AddIn.Express.Helpers
         {
             RDOFolder moveToSent = null;
             RDOMail rdoMail = null;
+            RDOFolder draftsFolder = null;
+            RDOItems draftsItems = null;
+            RDOAddressEntry entry = null;
+            RDOAddressEntry onBehalfRecipient = null;
             try
             {
-                RDOFolder draftsFolder = session.GetDefaultFolder(rdoDefaultFolders.olFolderDrafts);
+                draftsFolder = session.GetDefaultFolder(rdoDefaultFolders.olFolderDrafts);
                 moveToSent = mailItem.Parent as RDOFolder;
                 if (folder == null)
                     folder = moveToSent;
                 if (folder == null)
                     folder = session.GetDefaultFolder(rdoDefaultFolders.olFolderSentMail);
-                rdoMail = draftsFolder.Items.Add();
+                draftsItems = draftsFolder.Items;
+                rdoMail = draftsItems.Add();
 
                 // CopyTo runs before the null check, so a null new item fails here and is logged
                 // by the outer catch.
@@ -66,7 +71,7 @@ namespace VelreLia.AddIn.Express.Helpers
                 }
 
                 eventLog?.WriteEntry("Found sender address: " + sentEmail);
-                var entry = session.AddressBook.ResolveName(sentEmail);
+                entry = session.AddressBook.ResolveName(sentEmail);
                 rdoMail.Sender = entry;
                 // Sets the on-behalf-of sender from the original when it has one, otherwise uses
                 // the sender itself.
@@ -75,7 +80,7 @@ namespace VelreLia.AddIn.Express.Helpers
                     var sentOnBehalfOfAddress = (string)mailItem[MAPI.PropTags.PR_SENT_REPRESENTING_EMAIL_ADDRESS];
                     if (!string.IsNullOrWhiteSpace(sentOnBehalfOfAddress))
                     {
-                        var onBehalfRecipient = session.AddressBook.ResolveName(sentOnBehalfOfAddress);
+                        onBehalfRecipient = session.AddressBook.ResolveName(sentOnBehalfOfAddress);
                         rdoMail.SentOnBehalfOf = onBehalfRecipient;
                     }
                     else
@@ -125,13 +130,14 @@ namespace VelreLia.AddIn.Express.Helpers
 
 
                 // Saves with Sent set before the recipients are copied; recipients are added after
-                // this save.
+                // this save and saved with the unread reset before the move.
                 rdoMail.Sent = true;
                 rdoMail.Save();
 
                 CopyRecipients(mailItem, rdoMail, true, eventLog);
                 // reset Unread attribute that may have been reset be the adding of recipients
                 rdoMail.UnRead = false;
+                rdoMail.Save();
 
                 // Moves the copy last, after all properties and recipients are set, so the target
                 // folder receives the finished item.
@@ -147,6 +153,14 @@ namespace VelreLia.AddIn.Express.Helpers
                     Marshal.ReleaseComObject(rdoMail);
                 if (moveToSent != null)
                     Marshal.ReleaseComObject(moveToSent);
+                if (onBehalfRecipient != null)
+                    Marshal.ReleaseComObject(onBehalfRecipient);
+                if (entry != null)
+                    Marshal.ReleaseComObject(entry);
+                if (draftsItems != null)
+                    Marshal.ReleaseComObject(draftsItems);
+                if (draftsFolder != null)
+                    Marshal.ReleaseComObject(draftsFolder);
                 if (session != null)
                     Marshal.ReleaseComObject(session);
             }

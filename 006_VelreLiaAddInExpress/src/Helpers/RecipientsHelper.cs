@@ -116,9 +116,14 @@ namespace VelreLia.AddIn.Express.Helpers
                     break;
                 case OlAddressEntryUserType.olExchangeRemoteUserAddressEntry:
 
-                    string exchangeRemoteUserSMTPAddress =
-                        addressEntry.GetExchangeUser().PrimarySmtpAddress;
-                    addresses.Add(new RecipientsModel(exchangeRemoteUserSMTPAddress));
+                    ExchangeUser exchangeRemoteUser = addressEntry.GetExchangeUser();
+                    if (exchangeRemoteUser != null)
+                    {
+                        string exchangeRemoteUserSMTPAddress =
+                            exchangeRemoteUser.PrimarySmtpAddress;
+                        addresses.Add(new RecipientsModel(exchangeRemoteUserSMTPAddress));
+                        Marshal.ReleaseComObject(exchangeRemoteUser);
+                    }
                     break;
 
                 case OlAddressEntryUserType.olOutlookContactAddressEntry:
@@ -202,11 +207,18 @@ namespace VelreLia.AddIn.Express.Helpers
             {
                 for (int i = recipients.Count; i > 0; i--)
                 {
-                    Recipient recipient = recipients[i];
-                    // A null result from GetAddressesFromRecipient throws here, and the outer
-                    // catch turns that into an empty list.
-                    addresses.AddRange(GetAddressesFromRecipient(recipient));
-                    Marshal.ReleaseComObject(recipient);
+                    Recipient recipient = null;
+                    try
+                    {
+                        recipient = recipients[i];
+                        // A recipient whose address can't be read (a null result) adds none.
+                        addresses.AddRange(GetAddressesFromRecipient(recipient) ?? new List<RecipientsModel>());
+                    }
+                    finally
+                    {
+                        if (recipient != null)
+                            Marshal.ReleaseComObject(recipient);
+                    }
                 }
 
                 if (filter)
@@ -334,8 +346,8 @@ namespace VelreLia.AddIn.Express.Helpers
                 }
 
                 Marshal.ReleaseComObject(outlookAddressEntry);
-                Marshal.ReleaseComObject(outlookRecipient);
             }
+            Marshal.ReleaseComObject(outlookRecipient);
             return primarySmtpAddress;
         }
 
