@@ -14,7 +14,18 @@ namespace VelreLia.AddIn.Express.Views
 		public static int PrimaryDisplayDpi
 		{
 			// GetDC(IntPtr.Zero) is the screen DC, and LOGPIXELSX is its horizontal DPI.
-			get { return GetDeviceCaps(GetDC(IntPtr.Zero), LOGPIXELSX); }
+			get
+			{
+				IntPtr screenDC = GetDC(IntPtr.Zero);
+				try
+				{
+					return GetDeviceCaps(screenDC, LOGPIXELSX);
+				}
+				finally
+				{
+					ReleaseDC(IntPtr.Zero, screenDC);
+				}
+			}
 		}
 
 		/// <summary>
@@ -90,6 +101,9 @@ namespace VelreLia.AddIn.Express.Views
 
 		[DllImport("user32.dll")]
 		private static extern IntPtr GetDC(IntPtr hWnd);
+
+		[DllImport("user32.dll")]
+		private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
 		#endregion
 	}

@@ -91,15 +91,17 @@ namespace VelreLia.AddIn.Express.Views
         }
         /// <summary>
         /// Writes to the 32-bit registry view under HKCU so 32- and 64-bit hosts share one value.
-        /// Returns false if the key is missing, the value is null, or any error occurs; on those
-        /// paths the keys stay open.
+        /// Returns false if the key is missing, the value is null, or any error occurs; the keys
+        /// are closed on every path.
         /// </summary>
         public bool WriteRegKey(string name, object value)
         {
+            Microsoft.Win32.RegistryKey baseKey = null;
+            Microsoft.Win32.RegistryKey keyRun = null;
             try
             {
-                Microsoft.Win32.RegistryKey baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry32);
-                Microsoft.Win32.RegistryKey keyRun = baseKey.OpenSubKey(@"Software\VelreLia", true);
+                baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry32);
+                keyRun = baseKey.OpenSubKey(@"Software\VelreLia", true);
                 if (keyRun != null && value != null)
                 {
                     keyRun.SetValue(name, value);
@@ -113,6 +115,11 @@ namespace VelreLia.AddIn.Express.Views
             catch
             {
                 return false;
+            }
+            finally
+            {
+                keyRun?.Close();
+                baseKey?.Close();
             }
         }
 
