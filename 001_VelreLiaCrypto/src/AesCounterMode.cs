@@ -73,12 +73,12 @@ namespace VelreLia.Crypto {
       private readonly ICryptoTransform _counterEncryptor;
       private byte[] encryptedCounter;
       private readonly int blockSize;
-      public CryptoTransform(AesCounterMode CTRfather) {
-        blockSize = CTRfather.Counter.Length;
+      public CryptoTransform(AesCounterMode counterMode) {
+        blockSize = counterMode.Counter.Length;
         _counter = new byte[blockSize];
-        Array.Copy(CTRfather.Counter, _counter, blockSize);
+        Array.Copy(counterMode.Counter, _counter, blockSize);
         encryptedCounter = new byte[blockSize];
-        _counterEncryptor = CTRfather._aes.CreateEncryptor();
+        _counterEncryptor = counterMode._aes.CreateEncryptor();
       }
 
       public byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount) {

@@ -44,10 +44,10 @@ namespace VelreLia.Crypto {
       return rsa.Encrypt(plain, false);
     }
 
-    public static byte[] RSADecrypt(RSAParameters par, byte[] plain) {
+    public static byte[] RSADecrypt(RSAParameters par, byte[] cipher) {
       RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
       rsa.ImportParameters(par);
-      return rsa.Decrypt(plain, false);
+      return rsa.Decrypt(cipher, false);
     }
 
     public static string ByteArrayToHexString(byte[] ba) {
