@@ -93,15 +93,15 @@ namespace VelreLia.AddIn.Express.Views
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] AddInList = (string[])e.Data.GetData(DataFormats.FileDrop);
+                string[] droppedFiles = (string[])e.Data.GetData(DataFormats.FileDrop);
                 // The inner loop walks the whole array again for every element, so each path is
                 // handled once per dropped file; the duplicate check below keeps the list to one
                 // entry per path.
-                foreach (string filename in AddInList)
+                foreach (string filename in droppedFiles)
                 {
-                    for (int i = 0; i < AddInList.Length; i++)
+                    for (int i = 0; i < droppedFiles.Length; i++)
                     {
-                        string fullName = AddInList[i];
+                        string fullName = droppedFiles[i];
                         var fi = new System.IO.FileInfo(fullName);
                         var item = new FileModel() { FileLocation = fullName, FileName = fi.Name };
                         // Paths are compared with ordinal, case-sensitive string equality, so the
