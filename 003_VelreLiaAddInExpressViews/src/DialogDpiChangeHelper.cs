@@ -43,8 +43,6 @@ namespace VelreLia.AddIn.Express.Views
 			var previousDpi = 0;
 
 			var source = PresentationSource.FromVisual(window) as HwndSource;
-			var primaryDpi = PrimaryDisplayDpi;
-			var activeFormDpi = ActiveFormDpi;
 			// Scaling is relative to ActiveFormDpi as the starting DPI.
 			previousDpi = ActiveFormDpi;
 
