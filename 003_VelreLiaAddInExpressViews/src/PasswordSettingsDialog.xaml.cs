@@ -97,15 +97,15 @@ namespace VelreLia.AddIn.Express.Views
         public bool WriteRegKey(string name, object value)
         {
             Microsoft.Win32.RegistryKey baseKey = null;
-            Microsoft.Win32.RegistryKey keyRun = null;
+            Microsoft.Win32.RegistryKey velreLiaKey = null;
             try
             {
                 baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry32);
-                keyRun = baseKey.OpenSubKey(@"Software\VelreLia", true);
-                if (keyRun != null && value != null)
+                velreLiaKey = baseKey.OpenSubKey(@"Software\VelreLia", true);
+                if (velreLiaKey != null && value != null)
                 {
-                    keyRun.SetValue(name, value);
-                    keyRun.Close();
+                    velreLiaKey.SetValue(name, value);
+                    velreLiaKey.Close();
 
                     baseKey.Close();
                     return true;
@@ -118,7 +118,7 @@ namespace VelreLia.AddIn.Express.Views
             }
             finally
             {
-                keyRun?.Close();
+                velreLiaKey?.Close();
                 baseKey?.Close();
             }
         }
