@@ -34,15 +34,15 @@ namespace VelreLia.AddIn.Express.Views
 			var j = pos + 99;
 			if (j >= 500) j = 499;
 
-			var incl = 0;
+			var shade = 0;
 			var col = ComputeColor(j);
 			// This is weighted luma. Backgrounds brighter than half get black, darker ones get
 			// white.
 			if ((0.299 * col.R + 0.587 * col.G + 0.114 * col.B) / 255 > 0.5)
-				incl = 0;
-			else incl = 255;
+				shade = 0;
+			else shade = 255;
 
-			return Color.FromRgb((byte)incl, (byte)incl, (byte)incl);
+			return Color.FromRgb((byte)shade, (byte)shade, (byte)shade);
 		}
 
 		private Color ComputeColor(int pos)
