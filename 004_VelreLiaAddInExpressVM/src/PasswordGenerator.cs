@@ -17,7 +17,7 @@ namespace VelreLia.AddIn.Express.VM
         /// Row 0 is the summary with the final score and rating. The rows after it break down each
         /// addition and deduction. The whole list is rebuilt on every check.
         /// </summary>
-        List<PasswordStrengthMetric> _StrengthMetrices = new List<PasswordStrengthMetric>();
+        List<PasswordStrengthMetric> _StrengthMetrics = new List<PasswordStrengthMetric>();
 
         /// <summary>
         /// Runs one check on a single space so the list is filled from the start. This reads the
@@ -61,18 +61,18 @@ namespace VelreLia.AddIn.Express.VM
             // default Score and Strength.
             if (string.IsNullOrEmpty(pwd))
             {
-                _StrengthMetrices.Clear();
+                _StrengthMetrics.Clear();
             }
             else
             {
                 CheckPasswordWithDetails(pwd);
             }
 
-            if (_StrengthMetrices.Count > 0)
+            if (_StrengthMetrics.Count > 0)
             {
                 // Row 0 always carries the clamped total and its rating.
-                result.Score = _StrengthMetrices[0].Bonus;
-                result.Strength = _StrengthMetrices[0].Rate;
+                result.Score = _StrengthMetrics[0].Bonus;
+                result.Strength = _StrengthMetrics[0].Rate;
             }
 
             return result;
@@ -84,7 +84,7 @@ namespace VelreLia.AddIn.Express.VM
         /// <param name="pwd"></param>
         private void CheckPasswordWithDetails(string pwd)
         {
-            _StrengthMetrices.Clear();
+            _StrengthMetrics.Clear();
 
             int score = 0;
             string strRating = "";
@@ -111,8 +111,8 @@ namespace VelreLia.AddIn.Express.VM
             int iSeqAlpha = 0;
             int iSeqNumber = 0;
             int iSeqSymbol = 0;
-            var metrix = new PasswordStrengthMetric() {Level = iCounter++, Description = "Score", Type = "", Rate = "", Count = 0, Bonus = 0 };
-            _StrengthMetrices.Add(metrix);
+            var metric = new PasswordStrengthMetric() {Level = iCounter++, Description = "Score", Type = "", Rate = "", Count = 0, Bonus = 0 };
+            _StrengthMetrics.Add(metric);
 
 
             foreach (char c in pwd.ToCharArray())
@@ -373,22 +373,22 @@ namespace VelreLia.AddIn.Express.VM
             #endregion
 
             //First row with final score.
-            metrix.Bonus = score;
-            metrix.Rate = strRating;
+            metric.Bonus = score;
+            metric.Rate = strRating;
 
         }
 
 
-        private void AddDetailsRow(int Id, string Description, string Type, string Rate, int Count, int Bouns)
+        private void AddDetailsRow(int Id, string Description, string Type, string Rate, int Count, int Bonus)
         {
-            var metrix = new PasswordStrengthMetric();
-            metrix.Level = Id;
-            metrix.Description = Description;
-            metrix.Type = Type;
-            metrix.Rate = Rate;
-            metrix.Count = Count;
-            metrix.Bonus = Bouns;
-            _StrengthMetrices.Add(metrix);
+            var metric = new PasswordStrengthMetric();
+            metric.Level = Id;
+            metric.Description = Description;
+            metric.Type = Type;
+            metric.Rate = Rate;
+            metric.Count = Count;
+            metric.Bonus = Bonus;
+            _StrengthMetrics.Add(metric);
         }
 
         /// <summary>
