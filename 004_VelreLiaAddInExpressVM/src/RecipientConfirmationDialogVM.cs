@@ -145,17 +145,17 @@ namespace VelreLia.AddIn.Express.VM
             // class get one. Any other collection is ignored.
             if (collection == Recipients)
             {
-                if (attach) foreach (var item in collection) item.PropertyChanged += AttachRecipientsListener;
-                else foreach (var item in collection) item.PropertyChanged -= AttachRecipientsListener;
+                if (attach) foreach (var item in collection) item.PropertyChanged += RecipientsListener;
+                else foreach (var item in collection) item.PropertyChanged -= RecipientsListener;
             }
             else if (collection == Files)
             {
-                if (attach) foreach (var item in collection) item.PropertyChanged += AttachFilesListener;
-                else foreach (var item in collection) item.PropertyChanged -= AttachFilesListener;
+                if (attach) foreach (var item in collection) item.PropertyChanged += FilesListener;
+                else foreach (var item in collection) item.PropertyChanged -= FilesListener;
             }
         }
 
-        private void AttachRecipientsListener(object sender, PropertyChangedEventArgs e)
+        private void RecipientsListener(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsSelected")
             {
@@ -167,7 +167,7 @@ namespace VelreLia.AddIn.Express.VM
             }
         }
 
-        private void AttachFilesListener(object sender, PropertyChangedEventArgs e)
+        private void FilesListener(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "IsSelected")
             {
