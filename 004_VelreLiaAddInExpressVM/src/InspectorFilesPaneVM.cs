@@ -410,12 +410,12 @@ namespace VelreLia.AddIn.Express.VM
                             }
 
                             // Duplicates are matched by the exact, case-sensitive path string.
-                            foreach (string File in files)
+                            foreach (string file in files)
                             {
                                 //dont add files you already added, silently ignoring duplicates selected in file dialog
-                                if(!_Attachments.Any(att=>att.FileLocation == File))
+                                if(!_Attachments.Any(att=>att.FileLocation == file))
                                 {
-                                    _Attachments.Add(new FileVM(File));
+                                    _Attachments.Add(new FileVM(file));
                                 }
                             }
 
