@@ -63,7 +63,7 @@ namespace VelreLia.AddIn.Express.VM
             if (!SimpleIoc.Default.IsRegistered<IAddinModuleService>())
             {
                 LimitAccess = false;
-                MaxFileDownloadsCount = 255;
+                MaxFileDownloadsCount = byte.MaxValue;
                 IsEnabled = true;
                 AllowDisable = false;
                 TrackThisMessage = true;
