@@ -213,7 +213,7 @@ namespace VelreLia.Desktop.Uploader.Managers
                     var uploadFile = JsonConvert.DeserializeObject<UploadFile>(File.ReadAllText(file));
                     strings[index] = uploadFile.FileLocation;
                     uploadFile.BuildParts();
-                    if (!uploadFile.cancelationToken.IsCancellationRequested)
+                    if (!uploadFile.CancellationToken.IsCancellationRequested)
                         lock (LockObj)
                             try
                             {
@@ -264,7 +264,7 @@ namespace VelreLia.Desktop.Uploader.Managers
         /// </summary>
         private void ProcessBlock(UploadFilePart uploadFilePart)
         {
-            if (uploadFilePart.IsUploaded || uploadFilePart.UploadFile.cancelationToken.IsCancellationRequested)
+            if (uploadFilePart.IsUploaded || uploadFilePart.UploadFile.CancellationToken.IsCancellationRequested)
                 return;
 
             var bufferFile = new byte[uploadFilePart.GetBlockSize()];
@@ -296,7 +296,7 @@ namespace VelreLia.Desktop.Uploader.Managers
                 // drives the commit check.
                 var uploadedParts = Interlocked.Increment(ref uploadFilePart.UploadFile.counter);
 
-                if (!uploadFilePart.UploadFile.cancelationToken.IsCancellationRequested)
+                if (!uploadFilePart.UploadFile.CancellationToken.IsCancellationRequested)
                     lock (LockObj)
                         FileManager.WriteProgressFile(uploadFilePart, ProcessPath);
 
@@ -370,7 +370,7 @@ namespace VelreLia.Desktop.Uploader.Managers
         /// </summary>
         private void CommitFile(UploadFile uploadFile)
         {
-            if (uploadFile.cancelationToken.IsCancellationRequested)
+            if (uploadFile.CancellationToken.IsCancellationRequested)
                 return;
             using (var client = new WebClient { BaseAddress = ApiUrl })
             {
@@ -394,7 +394,7 @@ namespace VelreLia.Desktop.Uploader.Managers
         /// </summary>
         private UploadResponse UploadBlock(UploadFilePart uploadFilePart, byte[] blobBlock)
         {
-            if (uploadFilePart.UploadFile.cancelationToken.IsCancellationRequested)
+            if (uploadFilePart.UploadFile.CancellationToken.IsCancellationRequested)
                 return UploadResponse.Cancelled;
 
             using (var client = new WebClient { BaseAddress = ApiUrl })

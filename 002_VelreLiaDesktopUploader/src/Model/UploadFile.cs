@@ -35,7 +35,7 @@ namespace VelreLia.Desktop.Uploader.Model
         public CancellationTokenSource TokenSource { get; } = new CancellationTokenSource();
 
         [JsonIgnore]
-        public CancellationToken cancelationToken => TokenSource.Token;
+        public CancellationToken CancellationToken => TokenSource.Token;
 
         /// <summary>
         /// Splits [0, FileSize) into parts numbered from 1. For an encrypted file FileSize already
