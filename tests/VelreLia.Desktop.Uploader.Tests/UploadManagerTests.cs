@@ -60,7 +60,7 @@ namespace VelreLia.Desktop.Uploader.Tests
                 var source = File.ReadAllBytes(run.Source(1048576 - 8));
                 var job = new FileItemToUpload(run.Register(run.Source(1))) { Key = key, FileLocation = Directory.GetFiles(run.Folder).Single(f => new FileInfo(f).Length == source.Length) };
                 job.FileSize = source.Length + 16;
-                job.NumberOfParts = DebugHelper.CalcNumberOfChuncks(job.FileSize);
+                job.NumberOfParts = DebugHelper.CalcNumberOfChunks(job.FileSize);
                 run.Queue(job);
                 run.Manager.LoadInbox();
 

@@ -99,7 +99,7 @@ namespace VelreLia.Desktop.Uploader.Tests
         {
             var request = new AttachmentsSendOpRequest { RecipientSlots = 1, Subject = "test" };
             long size = File.Exists(path) ? new FileInfo(path).Length : 1;
-            request.Files.Add(new AttachmentsSendOpRequestFile { FileName = ConvertString.Instance.EncodeTo64UTF8(Path.GetFileName(path)), Filetag = "t", FileSize = size, ContentType = "application/octet-stream", NumberOfParts = Helpers.DebugHelper.CalcNumberOfChuncks(size) });
+            request.Files.Add(new AttachmentsSendOpRequestFile { FileName = ConvertString.Instance.EncodeTo64UTF8(Path.GetFileName(path)), Filetag = "t", FileSize = size, ContentType = "application/octet-stream", NumberOfParts = Helpers.DebugHelper.CalcNumberOfChunks(size) });
             var file = new WebApiClient(Server.ApiUrl, Key, Secret).AttachmentsSendOp(request).Result.Files.Single();
             file.FileLocation = path;
             return file;

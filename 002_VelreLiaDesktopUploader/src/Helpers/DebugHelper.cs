@@ -1,3 +1,4 @@
+using VelreLia.Desktop.Uploader.Model;
 using VelreLia.Shared.Core;
 using VelreLia.Shared.Net;
 using VelreLia.Shared.Net.ModelAPI;
@@ -48,7 +49,7 @@ namespace VelreLia.Desktop.Uploader.Helpers
                     ByteValue = "",
                     FileSize = fileInfo.Length,
                     ContentType = "application/octet-stream",
-                    NumberOfParts = CalcNumberOfChuncks(fileInfo.Length)
+                    NumberOfParts = CalcNumberOfChunks(fileInfo.Length)
                 });
                 inboxFilesGuids.Add(guid, fileLocation);
             }
@@ -72,9 +73,9 @@ namespace VelreLia.Desktop.Uploader.Helpers
         /// Parts are 1 MiB each, rounded up: a 2,500,000 byte file gives 3 parts; an empty file
         /// gives 0.
         /// </summary>
-        public static int CalcNumberOfChuncks(long fileSize)
+        public static int CalcNumberOfChunks(long fileSize)
         {
-            return Convert.ToInt32(Math.Ceiling(Convert.ToDouble(fileSize) / Convert.ToDouble(1048576)));
+            return Convert.ToInt32(Math.Ceiling(Convert.ToDouble(fileSize) / Convert.ToDouble(UploadFile.PartSize)));
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace VelreLia.Desktop.Uploader.Model
     public class UploadFile : FileItemToUpload
     {
         /// <summary>
-        /// Bytes per part, as DebugHelper.CalcNumberOfChuncks counts them.
+        /// Bytes per part, as DebugHelper.CalcNumberOfChunks counts them.
         /// </summary>
         public const int PartSize = 1048576;
 
