@@ -206,12 +206,12 @@ namespace VelreLia.Desktop.Uploader.Managers
                 var fileNames = Directory.GetFiles(InboxPath);
 
                 // Collects the source paths for the started event, one slot per inbox entry.
-                var strings = new string[fileNames.Length];
+                var sourcePaths = new string[fileNames.Length];
                 for (var index = 0; index < fileNames.Length; index++)
                 {
                     var file = fileNames[index];
                     var uploadFile = JsonConvert.DeserializeObject<UploadFile>(File.ReadAllText(file));
-                    strings[index] = uploadFile.FileLocation;
+                    sourcePaths[index] = uploadFile.FileLocation;
                     uploadFile.BuildParts();
                     if (!uploadFile.CancellationToken.IsCancellationRequested)
                         lock (LockObj)
@@ -233,8 +233,8 @@ namespace VelreLia.Desktop.Uploader.Managers
                     File.Delete(Path.Combine(InboxPath, $"{uploadFile.Id}.json"));
                 }
 
-                if (FileUploadStarted != null && strings.Length != 0)
-                    FileUploadStarted(this, new FileUploadStartedEventArgs(strings));
+                if (FileUploadStarted != null && sourcePaths.Length != 0)
+                    FileUploadStarted(this, new FileUploadStartedEventArgs(sourcePaths));
             }
             catch (Exception e)
             {
@@ -279,18 +279,18 @@ namespace VelreLia.Desktop.Uploader.Managers
 
                 // Up to three attempts; an Unauthorized result refreshes the token before the next
                 // attempt, and a part that failed all three is requeued below.
-                var uploadReponse = UploadResponse.Error;
-                for (int a = 0; a < 3; a++)
+                var uploadResponse = UploadResponse.Error;
+                for (int attempt = 0; attempt < 3; attempt++)
                 {
-                    uploadReponse = UploadBlock(uploadFilePart, bufferFile);
-                    if (uploadReponse == UploadResponse.Success || uploadReponse == UploadResponse.Cancelled)
+                    uploadResponse = UploadBlock(uploadFilePart, bufferFile);
+                    if (uploadResponse == UploadResponse.Success || uploadResponse == UploadResponse.Cancelled)
                         break;
-                    if (uploadReponse == UploadResponse.Unauthorized)
+                    if (uploadResponse == UploadResponse.Unauthorized)
                         lock (LockObj)
                             UpdateBearerToken();
                 }
-                if (uploadReponse != UploadResponse.Success && uploadReponse != UploadResponse.Cancelled)
-                    throw new WebException($"Part {uploadFilePart.Id} of {uploadFilePart.UploadFile.Id} failed: {uploadReponse}");
+                if (uploadResponse != UploadResponse.Success && uploadResponse != UploadResponse.Cancelled)
+                    throw new WebException($"Part {uploadFilePart.Id} of {uploadFilePart.UploadFile.Id} failed: {uploadResponse}");
                 uploadFilePart.IsUploaded = true;
                 // Interlocked because parts of one file finish on different threads; the count
                 // drives the commit check.
