@@ -10,13 +10,13 @@ namespace VelreLia.Desktop.Uploader.Events
     /// </summary>
     public class ExceptionThrownEventArgs : EventArgs
     {
-        private readonly Exception _val;
+        private readonly Exception _exception;
 
-        public Exception Exception => _val;
+        public Exception Exception => _exception;
 
-        public ExceptionThrownEventArgs(Exception val)
+        public ExceptionThrownEventArgs(Exception exception)
         {
-            _val = val;
+            _exception = exception;
         }
     }
 }
