@@ -34,8 +34,7 @@ namespace VelreLia.Desktop.Uploader.Helpers
                 Subject = "testsubject"
             };
 
-            var foo = "dsdsdlksjdksjd";
-            var salt = Encoding.ASCII.GetBytes(foo);
+            var salt = Encoding.ASCII.GetBytes("dsdsdlksjdksjd");
             var serverKey = new Rfc2898DeriveBytes("aaaaaa", salt, 3000).GetBytes(32);
 
             foreach (var fileLocation in files)
