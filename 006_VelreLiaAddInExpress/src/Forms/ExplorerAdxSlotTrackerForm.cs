@@ -31,9 +31,9 @@ namespace VelreLia.AddIn.Express.Forms
 	public partial class ExplorerAdxSlotTrackerForm : ADXOlForm
 	{
 		private DateTime? _sentTime;
-		private Dictionary<string, DateTime> _recievedDict;
+		private Dictionary<string, DateTime> _receivedDict;
 		private Dictionary<string, DateTime> _readDict;
-		private string _lastEntrynId = "";
+		private string _lastEntryId = "";
 		private Tuple<string, string> _currentSlot;
 		private Color _enabledColor;
 		private Color _disabledColor;
@@ -95,13 +95,13 @@ namespace VelreLia.AddIn.Express.Forms
 
 					// Per-recipient times take priority. Without them, the last web access time
 					// stands in for "received".
-					if (_recievedDict != null)
+					if (_receivedDict != null)
 					{
 						receivedLabel.Enabled = true;
 						// Each recipient becomes one line "key - time". For example, two entries
 						// give two lines, each ending in a newline.
-						string recipents = _recievedDict.Aggregate("", (s, p) => $"{s}{p.Key} - {p.Value}\n");
-						toolTip.SetToolTip(receivedLabel, recipents);
+						string recipients = _receivedDict.Aggregate("", (s, p) => $"{s}{p.Key} - {p.Value}\n");
+						toolTip.SetToolTip(receivedLabel, recipients);
 					}
 					else if (response?.LastWebAccess != null)
 					{
@@ -112,8 +112,8 @@ namespace VelreLia.AddIn.Express.Forms
 					if (_readDict != null)
 					{
 						mailOpenedLabel.Enabled = true;
-						string recipents = _readDict.Aggregate("", (s, p) => $"{s}{p.Key} - {p.Value}\n");
-						toolTip.SetToolTip(mailOpenedLabel, recipents);
+						string recipients = _readDict.Aggregate("", (s, p) => $"{s}{p.Key} - {p.Value}\n");
+						toolTip.SetToolTip(mailOpenedLabel, recipients);
 					}
 					else if (response?.LastWebAccess != null)
 					{
@@ -134,8 +134,8 @@ namespace VelreLia.AddIn.Express.Forms
 						// "FileName - event", so a file with 3 events adds 3 lines.
 						string downloads = response.CloudFiles.Where(f => f.AccessEventsCount > 0).Aggregate("", (s, f) =>
 						{
-							string simpleFandD = f.AccessEvents.Aggregate("", (s1, d) => $"{s1}{f.FileName} - {d.ToString()}\n");
-							return s + simpleFandD;
+							string fileEvents = f.AccessEvents.Aggregate("", (s1, d) => $"{s1}{f.FileName} - {d.ToString()}\n");
+							return s + fileEvents;
 						});
 						toolTip.SetToolTip(filesDownloadedLabel, downloads);
 					}
@@ -165,13 +165,13 @@ namespace VelreLia.AddIn.Express.Forms
 			Recipients recipients = null;
 			try
 			{
-				if (mailItem.EntryID == _lastEntrynId)
+				if (mailItem.EntryID == _lastEntryId)
 					return;
 				uprops = mailItem.UserProperties;
 				uprop = uprops["DownloadSlotId"];
 				if (uprop?.Value == null || _addin == null)
 					return;
-				_lastEntrynId = mailItem.EntryID;
+				_lastEntryId = mailItem.EntryID;
 				// The slot's page is "api/DownloadSlots/{id}" under the server's base address, the
 				// parent of the API address.
 				_currentSlot = Tuple.Create(new Uri(new Uri(_addin.ApiUrl), "..").ToString(), uprop.Value.ToString());
@@ -195,7 +195,7 @@ namespace VelreLia.AddIn.Express.Forms
 					}
 				}
 				// Without any report, UpdateTrackInfo falls back to the server's last web access.
-				_recievedDict = received.Count > 0 ? received : null;
+				_receivedDict = received.Count > 0 ? received : null;
 				_readDict = read.Count > 0 ? read : null;
 			}
 			catch (Exception ex)
