@@ -107,7 +107,7 @@ namespace VelreLia.AddIn.Express.Forms
 		}
 
 
-		#region IInsepectorForm
+		#region IInspectorAdxFilesForm
 
 		public void AddDms4LegalFiles(List<FileModel> files)
 		{
@@ -155,9 +155,9 @@ namespace VelreLia.AddIn.Express.Forms
 
 				// Each initial action chooses its own way to show the pane. Convert returns
 				// without showing anything when there is no inspector.
-				InitialVelreLiaAction atcItAction = addin.ConsumeInitAction();
+				InitialVelreLiaAction initAction = addin.ConsumeInitAction();
 				Inspector inspector = InspectorObj as Inspector;
-				switch (atcItAction)
+				switch (initAction)
 				{
 					case InitialVelreLiaAction.AddFiles:
 						MyVM.SelectFilesCommand.Execute(null);
@@ -202,10 +202,10 @@ namespace VelreLia.AddIn.Express.Forms
 					attachments = mailItem.Attachments;
 					// The pane is shown when catchable attachments exist. Grabbing runs only while
 					// the pane holds no files, so the same attachments aren't added twice.
-					var attachementsCount = attachments.CountCatchableAttachments(mailItem.HTMLBody);
-					if (attachementsCount.catchable > 0) Show();
+					var attachmentCounts = attachments.CountCatchableAttachments(mailItem.HTMLBody);
+					if (attachmentCounts.catchable > 0) Show();
 					if(SelectedFiles.Count == 0)
-						(AddinModule as AddinModule)?.ActOnGrabAttachments(attachementsCount.uncatchable, mailItem, inspector, autoAddIfLarge: true, autoHideThreshold: false);
+						(AddinModule as AddinModule)?.ActOnGrabAttachments(attachmentCounts.uncatchable, mailItem, inspector, autoAddIfLarge: true, autoHideThreshold: false);
 				}
 				else
 				{
