@@ -370,7 +370,7 @@ namespace VelreLia.AddIn.Express
 
         public MailItem CreateMailWithFilesArray(string[] files)
         {
-            return CreateMailWithFiles((IList<string>)files);
+            return CreateMailWithFiles(files);
         }
 
         public MailItem CreateMailWithFile(string file)

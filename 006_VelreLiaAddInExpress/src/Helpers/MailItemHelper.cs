@@ -90,8 +90,8 @@ namespace VelreLia.AddIn.Express.Helpers
                 CopyRecipients(mailItem, sendItem, eventLog: eventLog);
                 // The files the add-in sent are appended as attachments after the source's own
                 // attachments have been copied.
-                var sentAttachmants = AttachmentsHelper.GetFileList(mailItem, false);
-                CopyAttachments(mailItem, sendItem, sentFiles: sentAttachmants, eventLog: eventLog);
+                var sentFiles = AttachmentsHelper.GetFileList(mailItem, false);
+                CopyAttachments(mailItem, sendItem, sentFiles: sentFiles, eventLog: eventLog);
                 sendItem.UnRead = false;
                 // Move returns the item in the target folder; that returned item is owned by the
                 // caller, while the local sendItem reference is released in the finally block.

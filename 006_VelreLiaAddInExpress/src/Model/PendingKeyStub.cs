@@ -28,16 +28,16 @@ namespace VelreLia.AddIn.Express.Model
             try
             {
                 // An empty or null ServerName targets the local machine (".").
-                using (var Client = new NamedPipeClientStream(string.IsNullOrEmpty(ServerName) ? "." : ServerName,
+                using (var client = new NamedPipeClientStream(string.IsNullOrEmpty(ServerName) ? "." : ServerName,
                            PendingKey.PendingKeyPipeName,
                            PipeDirection.Out, PipeOptions.None,
                            TokenImpersonationLevel.Delegation))
                 {
-                    Client.Connect(MaxWaitTime);
+                    client.Connect(MaxWaitTime);
                     var message = JsonConvert.SerializeObject(keys);
                     // Disposing the writer flushes the message and closes the pipe, so the reader
                     // sees the end of the JSON when the writer is disposed.
-                    using (var streamWriter = new StreamWriter(Client))
+                    using (var streamWriter = new StreamWriter(client))
                     {
                         streamWriter.Write(message);
                     }
