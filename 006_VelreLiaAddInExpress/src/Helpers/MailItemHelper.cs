@@ -478,17 +478,17 @@ namespace VelreLia.AddIn.Express.Helpers
         public static void CopyRecipients(MailItem src, MailItem dest, bool clearBefore = true, EventLog eventLog = null)
         {
             Recipients srcRecipients = null;
-            Recipients destRecipient = null;
+            Recipients destRecipients = null;
             try
             {
                 srcRecipients = src.Recipients;
-                destRecipient = dest.Recipients;
+                destRecipients = dest.Recipients;
                 if (clearBefore)
                 {
                     // Remove(1) is repeated because the remaining recipients shift down to index 1
                     // after each removal.
-                    while (destRecipient.Count > 0)
-                        destRecipient.Remove(1);
+                    while (destRecipients.Count > 0)
+                        destRecipients.Remove(1);
                 }
                 for (int c = srcRecipients.Count; c > 0; c--)
                 {
@@ -500,7 +500,7 @@ namespace VelreLia.AddIn.Express.Helpers
                         r = srcRecipients[c];
                         p = r.PropertyAccessor;
                         string email = (string)p.GetProperty(MAPIHelper.SchemaName(PropTags.PR_SMTP_ADDRESS_W));
-                        newR = destRecipient.Add(email);
+                        newR = destRecipients.Add(email);
                         newR.Type = r.Type;
                         newR.Resolve();
                     }
@@ -527,8 +527,8 @@ namespace VelreLia.AddIn.Express.Helpers
             {
                 if (srcRecipients != null)
                     Marshal.ReleaseComObject(srcRecipients);
-                if (destRecipient != null)
-                    Marshal.ReleaseComObject(destRecipient);
+                if (destRecipients != null)
+                    Marshal.ReleaseComObject(destRecipients);
             }
         }
 

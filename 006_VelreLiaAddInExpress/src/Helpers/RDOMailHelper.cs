@@ -21,7 +21,7 @@ namespace VelreLia.AddIn.Express.Helpers
         public static void CreateSentCopy(this RDOMail mailItem, RDOSession session,
             List<AttachmentsSendOpRequestFile> sentFiles, RDOFolder folder = null, EventLog eventLog = null)
         {
-            RDOFolder moveToSent = null;
+            RDOFolder parentFolder = null;
             RDOMail rdoMail = null;
             RDOFolder draftsFolder = null;
             RDOItems draftsItems = null;
@@ -30,9 +30,9 @@ namespace VelreLia.AddIn.Express.Helpers
             try
             {
                 draftsFolder = session.GetDefaultFolder(rdoDefaultFolders.olFolderDrafts);
-                moveToSent = mailItem.Parent as RDOFolder;
+                parentFolder = mailItem.Parent as RDOFolder;
                 if (folder == null)
-                    folder = moveToSent;
+                    folder = parentFolder;
                 if (folder == null)
                     folder = session.GetDefaultFolder(rdoDefaultFolders.olFolderSentMail);
                 draftsItems = draftsFolder.Items;
@@ -151,8 +151,8 @@ namespace VelreLia.AddIn.Express.Helpers
             {
                 if (rdoMail != null)
                     Marshal.ReleaseComObject(rdoMail);
-                if (moveToSent != null)
-                    Marshal.ReleaseComObject(moveToSent);
+                if (parentFolder != null)
+                    Marshal.ReleaseComObject(parentFolder);
                 if (onBehalfRecipient != null)
                     Marshal.ReleaseComObject(onBehalfRecipient);
                 if (entry != null)
