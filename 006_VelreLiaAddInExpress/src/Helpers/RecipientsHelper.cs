@@ -82,7 +82,7 @@ namespace VelreLia.AddIn.Express.Helpers
                 case OlAddressEntryUserType.olExchangeUserAddressEntry:
                     if (addressEntry.Type == "EX")
                     {
-                        string exchangeUserSMTPAddress = GetSMTPAddressViaOutlookObjectModel(addressEntry);
+                        string exchangeUserSMTPAddress = GetSmtpAddressViaOutlookObjectModel(addressEntry);
                         addresses.Add(new RecipientsModel(exchangeUserSMTPAddress));
                     }
                     else
@@ -264,7 +264,7 @@ namespace VelreLia.AddIn.Express.Helpers
                     case OlAddressEntryUserType.olExchangeUserAddressEntry:
                         if (addressEntry.Type == "EX")
                         {
-                            emailAddress = GetSMTPAddressViaOutlookObjectModel(addressEntry);
+                            emailAddress = GetSmtpAddressViaOutlookObjectModel(addressEntry);
                         }
                         else
                         {
@@ -298,7 +298,7 @@ namespace VelreLia.AddIn.Express.Helpers
         /// Calls GetExchangeUser and PrimarySmtpAddress late-bound; a null entry or a non-Exchange
         /// user gives an empty string.
         /// </summary>
-        string GetSMTPAddressViaOutlookObjectModel(AddressEntry entry)
+        string GetSmtpAddressViaOutlookObjectModel(AddressEntry entry)
         {
             if (entry != null)
             {
