@@ -28,8 +28,7 @@ namespace VelreLia.AddIn.Express.Helpers
             AddressEntry addressEntry = recipient.AddressEntry;
             try
             {
-                var internalUser = InternalList.Contains(addressEntry.AddressEntryUserType);
-                return !internalUser;
+                return !InternalList.Contains(addressEntry.AddressEntryUserType);
             }
             finally
             {
