@@ -26,7 +26,7 @@ namespace VelreLia.Shared.Net.Tests
         private class Recorder : IProgress<IFileTransferProgress>
         {
             public readonly List<long> Reports = new List<long>();
-            public void Report(IFileTransferProgress value) => Reports.Add(value.BytesTranfered);
+            public void Report(IFileTransferProgress value) => Reports.Add(value.BytesTransferred);
         }
 
         [Fact]

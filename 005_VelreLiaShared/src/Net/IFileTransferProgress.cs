@@ -6,7 +6,7 @@ namespace VelreLia.Shared.Net
         /// Total size of the transfer in bytes.
         /// </summary>
         long TotalBytes { get; }
-        long BytesTranfered { get; }
+        long BytesTransferred { get; }
         double PercentComplete { get;}
     }
 }

@@ -15,13 +15,13 @@ namespace VelreLia.Shared.Net
 
     public class FileTransferProgress : IFileTransferProgress
     {
-        public FileTransferProgress(long totalBytes, long bytesTranfered = 0)
+        public FileTransferProgress(long totalBytes, long bytesTransferred = 0)
         {
-            BytesTranfered = bytesTranfered;
+            BytesTransferred = bytesTransferred;
             TotalBytes = totalBytes;
         }
         public long TotalBytes { get; private set; }
-        public long BytesTranfered { get; private set; }
+        public long BytesTransferred { get; private set; }
 
         /// <summary>
         /// This is a fraction from 0 to 1, not a percentage. For example, 512 bytes of 2048 gives
@@ -32,14 +32,14 @@ namespace VelreLia.Shared.Net
             get
             {
                 if (TotalBytes <= 0) return 0;
-                return ((double)BytesTranfered / TotalBytes);
+                return ((double)BytesTransferred / TotalBytes);
             }
         }
         public void Add(long bytes)
         {
             // There is no upper clamp, so the fraction can go above 1 if more bytes arrive than
             // the declared length.
-            BytesTranfered += bytes;
+            BytesTransferred += bytes;
         }
     }
     public class WebApiClientException : ApplicationException
@@ -479,7 +479,7 @@ namespace VelreLia.Shared.Net
                     }
                     // The return value is the number of bytes actually written, not the declared
                     // length.
-                    return progress.BytesTranfered;
+                    return progress.BytesTransferred;
                 }
             }
             catch
