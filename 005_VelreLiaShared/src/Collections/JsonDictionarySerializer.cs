@@ -14,10 +14,10 @@ namespace VelreLia.Shared.Collections
         /// </summary>
         public bool Flush(IDictionary<K, V> dict, string path)
         {
-            var fs = JsonConvert.SerializeObject(dict);
+            var json = JsonConvert.SerializeObject(dict);
             try
             {
-                File.WriteAllText(path, fs);
+                File.WriteAllText(path, json);
                 return true;
             }
             catch // no exception should be thrown to the caller - clients should handle it accordingly
@@ -32,8 +32,8 @@ namespace VelreLia.Shared.Collections
         /// </summary>
         public Dictionary<K, V> Load(string path)
         {
-            var fs = File.ReadAllText(path);
-            return JsonConvert.DeserializeObject<Dictionary<K, V>>(fs);
+            var json = File.ReadAllText(path);
+            return JsonConvert.DeserializeObject<Dictionary<K, V>>(json);
         }
 
     }

@@ -32,11 +32,11 @@ namespace VelreLia.Shared.Collections
         }
 
         //http://msdn.microsoft.com/en-us/library/bb308960.aspx
-        public Dictionary<K, V> Load(string Path)
+        public Dictionary<K, V> Load(string path)
         {
             // Duplicate element names make ToDictionary throw ArgumentException, and Load catches
             // nothing.
-            XElement xml = XElement.Parse(File.ReadAllText(Path));
+            XElement xml = XElement.Parse(File.ReadAllText(path));
 
             var newDict = xml.Elements()
                 .ToDictionary(e => this.ToKey(e.Name.ToString()),
@@ -47,7 +47,7 @@ namespace VelreLia.Shared.Collections
 
         //http://stackoverflow.com/questions/6127106/can-i-populate-generic-dictionaryt1-t2-from-xml-file-without-loops
         //http://msdn.microsoft.com/en-us/library/bb387014.aspx
-        public bool Flush(IDictionary<K, V> dict, string Path)
+        public bool Flush(IDictionary<K, V> dict, string path)
         {
             try
             {
@@ -55,7 +55,7 @@ namespace VelreLia.Shared.Collections
                 // one starting with a digit or containing a space, makes Flush return false.
                 new XElement("root",
                 from pair in dict
-                select new XElement(pair.Key.ToString(), pair.Value)).Save(Path, SaveOptions.OmitDuplicateNamespaces);
+                select new XElement(pair.Key.ToString(), pair.Value)).Save(path, SaveOptions.OmitDuplicateNamespaces);
 
                 return true;
             }
