@@ -126,9 +126,9 @@ namespace VelreLia.Shared.Net.ModelAPI
 
     public class FileFilteringItemWithB64FileName : IFileFilteringItem
     {
-        public FileFilteringItemWithB64FileName(string bytes, string FName) {
-            ByteValue = bytes;
-            FileName = FName;
+        public FileFilteringItemWithB64FileName(string byteValue, string fileName) {
+            ByteValue = byteValue;
+            FileName = fileName;
         }
         public FileFilteringItemWithB64FileName()
         {
