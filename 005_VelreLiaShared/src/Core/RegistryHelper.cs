@@ -33,7 +33,7 @@ namespace VelreLia.Shared.Core
             T result = defaultValue;
             try
             {
-                var val = _ReadKey(name, null);
+                var val = ReadValue(name, null);
                 if (val != null)
                     result = (T)Convert.ChangeType(val, typeof(T));
             }
@@ -43,7 +43,7 @@ namespace VelreLia.Shared.Core
             return result;
         }
 
-        object _ReadKey(string valueKeyName, object defaultVal)
+        object ReadValue(string valueKeyName, object defaultVal)
         {
             // open Reg key
             try
@@ -52,8 +52,7 @@ namespace VelreLia.Shared.Core
                 if (val1 != null)
                     return val1;
 
-                var val2 = _registrySubKeyLM?.GetValue(valueKeyName, defaultVal);
-                return val2;
+                return _registrySubKeyLM?.GetValue(valueKeyName, defaultVal);
             }
             catch
             {
