@@ -29,9 +29,7 @@ namespace VelreLia.Shared.Core
 
             try
             {
-                var cc = "+";
-                var countryCode_ = phoneUtil.Parse(phoneNr, countryCode).CountryCode;
-                return cc + countryCode_.ToString();
+                return "+" + phoneUtil.Parse(phoneNr, countryCode).CountryCode.ToString();
             }
             catch
             {
@@ -44,9 +42,7 @@ namespace VelreLia.Shared.Core
             PhoneNumberUtil phoneUtil = PhoneNumberUtil.GetInstance();
             countryCode = countryCode == null ? "" : countryCode.ToUpper();
 
-            var res = phoneUtil.Parse(phoneNr, countryCode);
-
-            return res;
+            return phoneUtil.Parse(phoneNr, countryCode);
         }
 
         /// <summary>

@@ -147,8 +147,7 @@ namespace VelreLia.Shared.Net
                 return null;
             }
 
-            var responseBody = result.Content.ReadAsStringAsync().Result;
-            return responseBody;
+            return result.Content.ReadAsStringAsync().Result;
         }
 
         private string PutStringRequest(string path, string requestJson)
@@ -167,8 +166,7 @@ namespace VelreLia.Shared.Net
                 return null;
             }
 
-            var responseBody = result.Content.ReadAsStringAsync().Result;
-            return responseBody;
+            return result.Content.ReadAsStringAsync().Result;
         }
 
         #endregion

@@ -28,8 +28,7 @@ namespace VelreLia.Shared.Net
                     {"test", "0"}
                 });
 
-                var result = Encoding.UTF8.GetString(content);
-                return result;
+                return Encoding.UTF8.GetString(content);
             }
 
         }
