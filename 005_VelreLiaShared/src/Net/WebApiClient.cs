@@ -400,16 +400,16 @@ namespace VelreLia.Shared.Net
             var t = Token;
             if (forceReload || t == null || t.Expires < DateTime.Now)
             {
-                List<KeyValuePair<string, string>> p = new List<KeyValuePair<string, string>>();
-                p.Add(new KeyValuePair<string, string>("username", _apiKey));
-                p.Add(new KeyValuePair<string, string>("password", _apiSecret));
-                p.Add(new KeyValuePair<string, string>("grant_type", "password"));
+                List<KeyValuePair<string, string>> form = new List<KeyValuePair<string, string>>();
+                form.Add(new KeyValuePair<string, string>("username", _apiKey));
+                form.Add(new KeyValuePair<string, string>("password", _apiSecret));
+                form.Add(new KeyValuePair<string, string>("grant_type", "password"));
                 var request = new HttpRequestMessage();
                 // The leading slash makes the path root-relative, so /Token ignores any path in
                 // the base address.
                 request.RequestUri = new Uri(_baseUri, "/Token");
                 request.Method = HttpMethod.Post;
-                request.Content = new FormUrlEncodedContent(p);
+                request.Content = new FormUrlEncodedContent(form);
                 var response = await _client.SendAsync(request);
                 if (response.IsSuccessStatusCode)
                 {
@@ -420,7 +420,6 @@ namespace VelreLia.Shared.Net
                 }
                 else throw new WebApiClientException(response.ReasonPhrase, response.StatusCode);
             }
-            return;
         }
 
         #endregion 
