@@ -78,7 +78,7 @@ namespace VelreLia.Shared.Core
         {
             try
             {
-                var base64EncodedBytes = System.Convert.FromBase64String(source);
+                System.Convert.FromBase64String(source);
 
                 return true;
             }

@@ -13,7 +13,6 @@ namespace VelreLia.Shared.Core
         static Random random = null;
 
         private RandomNumber()
-            : base()
         {
             random = new Random();
         }
