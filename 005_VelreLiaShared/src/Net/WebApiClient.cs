@@ -44,7 +44,7 @@ namespace VelreLia.Shared.Net
     }
     public class WebApiClientException : ApplicationException
     {
-        #region Private methods
+        #region Public properties
 
         public HttpStatusCode StatusCode { get; private set; }
         #endregion
@@ -109,7 +109,7 @@ namespace VelreLia.Shared.Net
     public class WebApiClient
     {
         private const string RequestJsonContentType = "application/json";
-        private const int ChankSize = 4096;
+        private const int ChunkSize = 4096;
 
         #region Private fields
 
